@@ -1,0 +1,10 @@
+namespace FirmwareManager.FSO
+{
+    public enum FsoFirmwareState
+    {
+        Current,
+        UpToDate,
+        ReadyToUpdate,
+        Unstable
+    }
+}

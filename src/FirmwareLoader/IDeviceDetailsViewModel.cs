@@ -1,0 +1,11 @@
+using System;
+
+namespace FirmwareManager.FirmwareLoader
+{
+    public interface IDeviceDetailsViewModel : IDisposable
+    {
+        void Configure();
+
+        void Initialize(IDeviceContainer deviceContainer);
+    }
+}
