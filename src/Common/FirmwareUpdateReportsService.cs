@@ -145,7 +145,7 @@ namespace FirmwareManager.Common
             if (drive == null || !drive.IsConnected || !drive.IsUserAuthenticated)
             {
                 logger.Debug("Drive not found.");
-                return Results.Fail(driveErrorMessage);
+                return Result.Fail(driveErrorMessage);
             }
 
             // The data source has to be pointed at the drive before its Initialized flag means
@@ -155,7 +155,7 @@ namespace FirmwareManager.Common
             if (!wizardDriveDataSourceProvider.Initialized)
             {
                 logger.Debug("IWizardDriveDataSourceProvider is not initialized.");
-                return Results.Fail(driveErrorMessage);
+                return Result.Fail(driveErrorMessage);
             }
 
             driveSerialNumber = drive.GetDeviceInfo(DevInfoCode.ValueSN)?.ValueString;
@@ -166,7 +166,7 @@ namespace FirmwareManager.Common
 
                 driveErrorMessage = string.Format(CultureInfo.InvariantCulture, localizationProvider.GetTranslation("/Core/Modules/DrivesInstalledBase/NoSerialNumber"), drive.Name);
 
-                return Results.Fail(driveErrorMessage);
+                return Result.Fail(driveErrorMessage);
             }
 
             // Only this failure shows a dialog; the other failures just return their message.
@@ -179,12 +179,12 @@ namespace FirmwareManager.Common
 
                 messageWindowService.ShowDialog(DialogType.Ok, new DialogConfiguration(internetConnectionMessage, title, new Guid("87DCC642-BBF6-41D9-92D6-DB8555277F4E"), MessageBoxButton.OK));
 
-                return Results.Fail(internetConnectionMessage);
+                return Result.Fail(internetConnectionMessage);
             }
 
             // Initialized checks the connection again, so Ok can carry false if the connection
             // drops in between.
-            return Results.Ok(Initialized);
+            return Result.Ok(Initialized);
         }
 
         /// <summary>
@@ -194,15 +194,15 @@ namespace FirmwareManager.Common
         public async Task<Result> StartSendingWizardWindow(Window owner)
         {
             if (!Initialized)
-                return Results.Fail(localizationProvider.GetTranslation("Core/Modules/DrivesInstalledBase/UnknownResponse"));
+                return Result.Fail(localizationProvider.GetTranslation("Core/Modules/DrivesInstalledBase/UnknownResponse"));
 
             var wizardConfigurationsResult = await wizardConfigurationReader.GetConfigurations(false);
 
             if (wizardConfigurationsResult.IsFailed)
-                return wizardConfigurationsResult;
+                return wizardConfigurationsResult.ToResult();
 
             if (wizardConfigurationsResult.ValueOrDefault == null || wizardConfigurationsResult.ValueOrDefault.Count == 0)
-                return Results.Fail(string.Format(CultureInfo.InvariantCulture, localizationProvider.GetTranslation("/Core/Modules/DrivesInstalledBase/ReadingFromDIB/ReadingTemplateFilesFailed"), "Drives Installed Base"));
+                return Result.Fail(string.Format(CultureInfo.InvariantCulture, localizationProvider.GetTranslation("/Core/Modules/DrivesInstalledBase/ReadingFromDIB/ReadingTemplateFilesFailed"), "Drives Installed Base"));
 
             // Filtering by the current language may leave nothing; the unfiltered list is then
             // used so the template can still be found.
@@ -215,7 +215,7 @@ namespace FirmwareManager.Common
             var configuration = configurations.FirstOrDefault(x => string.Equals(x.FileName, coreSettings.FirmwareUpdateTemplateFileName, StringComparison.OrdinalIgnoreCase));
 
             if (configuration == null)
-                return Results.Fail(string.Format(CultureInfo.InvariantCulture, localizationProvider.GetTranslation("/Core/Modules/DrivesInstalledBase/ReadingFromDIB/UnableToReadTemplateFile"), coreSettings.FirmwareUpdateTemplateFileName, "Drives Installed Base"));
+                return Result.Fail(string.Format(CultureInfo.InvariantCulture, localizationProvider.GetTranslation("/Core/Modules/DrivesInstalledBase/ReadingFromDIB/UnableToReadTemplateFile"), coreSettings.FirmwareUpdateTemplateFileName, "Drives Installed Base"));
 
             // Presets the service-event value before the wizard is shown.
             UpdateConfigurationValues(configuration);
@@ -228,7 +228,7 @@ namespace FirmwareManager.Common
                 structure = DIBDriveStructure.Factory.Create(driveSerialNumber);
 
             if (!dibDriveDataSourceProvider.Initialize(structure))
-                return Results.Fail(localizationProvider.GetTranslation("Core/Modules/DrivesInstalledBase/UnknownResponse"));
+                return Result.Fail(localizationProvider.GetTranslation("Core/Modules/DrivesInstalledBase/UnknownResponse"));
 
             return StartWizard(owner, configuration, structure);
         }
@@ -365,7 +365,7 @@ namespace FirmwareManager.Common
             // A wizard that has already been shown is not opened again, and the call still reports
             // success.
             if (customWizardWindowProvider.IsShownOnceVisible)
-                return Results.Ok();
+                return Result.Ok();
 
             try
             {
@@ -380,13 +380,13 @@ namespace FirmwareManager.Common
 
                 customWizardWindowProvider.ShowOnce(configuration, owner);
 
-                return Results.Ok();
+                return Result.Ok();
             }
             catch (Exception ex)
             {
                 logger.Error(ex.ToString());
                 customWizardWindowProvider.ContextData = null;
-                return Results.Fail(localizationProvider.GetTranslation("Core/Modules/DrivesInstalledBase/UnknownResponse"));
+                return Result.Fail(localizationProvider.GetTranslation("Core/Modules/DrivesInstalledBase/UnknownResponse"));
             }
         }
 

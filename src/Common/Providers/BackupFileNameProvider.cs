@@ -61,7 +61,7 @@ namespace FirmwareManager.Common.Providers
         // backup name.
         if (string.IsNullOrEmpty(value))
         {
-          directory = fileSystem.Path.GetDirectoryName(firmwareManagerPathProvider.GetBackupFileName(null));
+          directory = fileSystem.Path.GetDirectoryName(firmwareManagerPathProvider.GetBackupFileName((IUiDrive)null));
         }
         else
         {
@@ -88,7 +88,7 @@ namespace FirmwareManager.Common.Providers
 
         if (string.IsNullOrEmpty(value))
         {
-          fileName = fileSystem.Path.GetFileName(firmwareManagerPathProvider.GetBackupFileName(null));
+          fileName = fileSystem.Path.GetFileName(firmwareManagerPathProvider.GetBackupFileName((IUiDrive)null));
         }
         else
         {
@@ -121,7 +121,7 @@ namespace FirmwareManager.Common.Providers
 
         if (string.IsNullOrEmpty(value))
         {
-          value = firmwareManagerPathProvider.GetBackupFileName(null);
+          value = firmwareManagerPathProvider.GetBackupFileName((IUiDrive)null);
         }
 
         // Writes the backing fields directly and skips the Directory and FileName fallbacks. An
