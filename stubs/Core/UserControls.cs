@@ -14,7 +14,7 @@ namespace Core.UserControls
     {
         public Func<bool> CanClose { get; set; }
 
-        public new Func<object> Dispose { get; set; }
+        public Func<object> Dispose { get; set; }
 
         public bool IsActive { get; set; }
 

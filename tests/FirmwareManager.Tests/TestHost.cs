@@ -5,7 +5,9 @@ using System.IO.Abstractions;
 using System.Threading;
 using Core.Backup;
 using Core.Common;
+using Core.Interfaces;
 using Core.Lib.Files;
+using Core.Lib.SwCompatibility.Interfaces;
 using Core.Lib.Interface;
 using Core.Lib.Localization;
 using Core.Lib.OperatingSystem;
@@ -21,6 +23,10 @@ using Core.Utils.Interfaces;
 using FirmwareManager.Common;
 using FirmwareManager.Common.Providers;
 using FirmwareManager.Common.WorkHandlers;
+using FirmwareManager.SwCompatibility;
+using FirmwareManager.SwCompatibility.Interfaces;
+using FirmwareManager.SwCompatibility.Managers;
+using FirmwareManager.SwCompatibility.Managers.Initializers;
 using Microsoft.Practices.Prism.PubSubEvents;
 using Microsoft.Practices.Unity;
 
@@ -79,6 +85,18 @@ namespace FirmwareManager.Tests
             c.RegisterType<IFb14SupportPackageProvider, Fb14SupportPackageProvider>();
             c.RegisterType<IFB14DriveExplorer, FB14DriveExplorer>();
             c.RegisterType<IConnectedDrivesExplorer, ConnectedDrivesExplorer>();
+            c.RegisterType<ISwVersionParser, SwVersionParser>();
+            c.RegisterInstance<IDriveFileSystem>(new DriveFileSystem(this.Server));
+            c.RegisterType<ISwCompatibilityDBReader, SwCompatibilityDBReader>();
+            c.RegisterType<IDataDirectoryManager, DataDirectoryManager>();
+            c.RegisterType<ISwCompatibilityDbContextFactory, SwCompatibilityDbContextFactory>();
+            c.RegisterType<ICompatibilityFinder, CompatibilityFinder>();
+            c.RegisterType<IFb14FaultChecker, Fb14FaultChecker>();
+            c.RegisterType<IDbContextDataProvider<SwCompatibilityDbContext>, SwCompatibilityDataProvider>();
+            foreach (var strategy in new[] { DatabaseInitializationStrategy.CreateIfNotExists, DatabaseInitializationStrategy.DropCreateAlways })
+            {
+                c.RegisterType<IDatabaseInitializerFactory<SwCompatibilityDbContext>, SwCompatibilityDatabaseInitializerFactory>(strategy.ToString(), new InjectionConstructor(strategy, typeof(IDbContextDataProvider<SwCompatibilityDbContext>)));
+            }
         }
 
         public UnityContainer Container { get; } = new UnityContainer();

@@ -1,0 +1,34 @@
+using System.Data.SQLite;
+using Core.Lib.Interface;
+using FirmwareManager.SwCompatibility.Interfaces;
+using FirmwareManager.SwCompatibility.Managers.Initializers;
+using Microsoft.Practices.Unity;
+
+namespace FirmwareManager.SwCompatibility.Managers
+{
+    /// <summary>Opens the SQLite store named by the module's connection string.</summary>
+    public class SwCompatibilityDbContextFactory : ISwCompatibilityDbContextFactory
+    {
+        private readonly IUnityContainer container;
+        private readonly IDataDirectoryManager dataDirectoryManager;
+        private readonly ICustomLogger logger;
+
+        public SwCompatibilityDbContextFactory(IUnityContainer container, IDataDirectoryManager dataDirectoryManager, ICustomLogger logger)
+        {
+            this.container = container;
+            this.dataDirectoryManager = dataDirectoryManager;
+            this.logger = logger;
+        }
+
+        public SwCompatibilityDbContext Create()
+        {
+            return this.Create(this.container.Resolve<IDatabaseInitializerFactory<SwCompatibilityDbContext>>(DatabaseInitializationStrategy.CreateIfNotExists.ToString()));
+        }
+
+        public SwCompatibilityDbContext Create(IDatabaseInitializerFactory<SwCompatibilityDbContext> initializerFactory)
+        {
+            var connection = new SQLiteConnection(this.dataDirectoryManager.Update(SwCompatibilitySettings.Default.SwCompatibilityConnectionString));
+            return new SwCompatibilityDbContext(initializerFactory, this.logger, connection, true);
+        }
+    }
+}
