@@ -5,6 +5,8 @@ using Core.Lib.Interface;
 using Core.Lib.Provider;
 using Core.Lib.Streams;
 using FirmwareManager.Common;
+using FirmwareManager.Common.Providers;
+using FirmwareManager.Common.WorkHandlers;
 using Microsoft.Practices.Prism.Modularity;
 using Microsoft.Practices.Prism.UnityExtensions;
 using Microsoft.Practices.Unity;
@@ -57,6 +59,11 @@ namespace FirmwareManager.FSO
 
             Container.RegisterType<IFsoUpdateDriveSelector, FsoUpdateDriveSelector>();
             Container.RegisterType<IFsoLowestSupportedDriveFirmwareVersions, FsoLowestSupportedDriveFirmwareVersions>();
+
+            // Named as the providers resolve them.
+            Container.RegisterType<IWorkHandler, FsoDataReadingWorkHandler>("FsoDataReadingWorkHandler");
+            Container.RegisterType<IWorkHandler, FsoFirmwareUploaderWorkHandler>("FsoFirmwareUploaderWorkHandler");
+            Container.RegisterType<IWorkHandler, FsoVerifierWorkHandler>("FsoVerifierWorkHandler");
         }
     }
 }

@@ -60,6 +60,9 @@ namespace Core.Lib.Interface
 
         public bool SupressReloadMessage { get; set; }
 
+        /// <summary>The password the drive's safety module accepts.</summary>
+        public string SafetyPassword { get; set; }
+
         public int Reboots { get; private set; }
 
         public DriveProperties DriveProperties { get; set; } = new DriveProperties();

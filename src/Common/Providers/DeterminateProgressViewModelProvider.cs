@@ -8,13 +8,14 @@ namespace FirmwareManager.Common.Providers
   using Microsoft.Practices.Prism.PubSubEvents;
   using Microsoft.Practices.Unity;
   using Core.Lib.SerialPorts;
+  using FSO;
 
   /// <summary>
   /// Builds progress view models for backup, restore and firmware upload. Each call resolves a
   /// named work handler from the container and wraps it in a new view model with the same fixed
   /// settings.
   /// </summary>
-  internal class DeterminateProgressViewModelProvider : IDeterminateProgressViewModelProvider
+  internal class DeterminateProgressViewModelProvider : IDeterminateProgressViewModelProvider, FSO.IDeterminateProgressViewModelProvider
   {
     /// <summary>
     /// Grid header resource paths for backup and restore. Uploads pass the caller's
@@ -141,6 +142,45 @@ namespace FirmwareManager.Common.Providers
         estimatedTimeInMinutes);
     }
 
+    public IDeterminateProgressViewModel GetFsoFirmwareUploadProgressViewModel(IUiDrive drive, IFsoPackageReader fsoPackageReader, IFsoWorkHandlerContext fsoWorkHandlerContext, string progressNameXPath, uint estimatedTimeInMinutes)
+    {
+      return GetFsoProgressViewModel("FsoFirmwareUploaderWorkHandler", drive, fsoPackageReader, fsoWorkHandlerContext, progressNameXPath, estimatedTimeInMinutes);
+    }
+
+    public IDeterminateProgressViewModel GetFsoVerificationProgressViewModel(IUiDrive drive, IFsoPackageReader fsoPackageReader, IFsoWorkHandlerContext fsoWorkHandlerContext, string progressNameXPath, uint estimatedTimeInMinutes)
+    {
+      return GetFsoProgressViewModel("FsoVerifierWorkHandler", drive, fsoPackageReader, fsoWorkHandlerContext, progressNameXPath, estimatedTimeInMinutes);
+    }
+
+    public IDeterminateProgressViewModel GetSafetyBackupProgressViewModel(IUiDrive drive, IBackupFileNameProvider backupFileName, uint estimatedTimeInMinutes)
+    {
+      if (drive == null)
+      {
+        return null;
+      }
+
+      if (backupFileName == null)
+      {
+        return null;
+      }
+
+      IWorkHandler safetyBackupWorkHandler = unityContainer.Resolve<IWorkHandler>("SafetyBackupWorkHandler",
+                new ParameterOverride("drive", drive),
+                new ParameterOverride("backupParameterFileName", backupFileName));
+
+      return new DeterminateProgressViewModel(
+        unityContainer.Resolve<ILocalizationProvider>(),
+        safetyBackupWorkHandler,
+        unityContainer.Resolve<ISystemStateManager>(),
+        unityContainer.Resolve<IDispatcherProxy>(),
+        backupGridHeader,
+        preventSystemSleep,
+        showCancelButton,
+        unityContainer.Resolve<IEventAggregator>(),
+        showProgressText,
+        estimatedTimeInMinutes);
+    }
+
     public IDeterminateProgressViewModel GetRestoreBackupProgressViewModel(IUiDrive drive, string pathToBackupFile, uint estimatedTimeInMinutes)
     {
       if (drive == null)
@@ -165,6 +205,35 @@ namespace FirmwareManager.Common.Providers
         unityContainer.Resolve<ISystemStateManager>(),
         unityContainer.Resolve<IDispatcherProxy>(),
        restoreGridHeader,
+        preventSystemSleep,
+        showCancelButton,
+        unityContainer.Resolve<IEventAggregator>(),
+        showProgressText,
+        estimatedTimeInMinutes);
+    }
+
+    /// <summary>
+    /// The FSO handlers share their constructor parameter names, so one set of overrides serves
+    /// the upload and the verification.
+    /// </summary>
+    private IDeterminateProgressViewModel GetFsoProgressViewModel(string workHandlerName, IUiDrive drive, IFsoPackageReader fsoPackageReader, IFsoWorkHandlerContext fsoWorkHandlerContext, string progressNameXPath, uint estimatedTimeInMinutes)
+    {
+      if (drive == null)
+      {
+        return null;
+      }
+
+      IWorkHandler fsoWorkHandler = unityContainer.Resolve<IWorkHandler>(workHandlerName,
+                new ParameterOverride("drive", drive),
+                new ParameterOverride("fsoPackageReader", fsoPackageReader),
+                new ParameterOverride("fsoWorkHandlerContext", fsoWorkHandlerContext));
+
+      return new DeterminateProgressViewModel(
+        unityContainer.Resolve<ILocalizationProvider>(),
+        fsoWorkHandler,
+        unityContainer.Resolve<ISystemStateManager>(),
+        unityContainer.Resolve<IDispatcherProxy>(),
+        progressNameXPath,
         preventSystemSleep,
         showCancelButton,
         unityContainer.Resolve<IEventAggregator>(),

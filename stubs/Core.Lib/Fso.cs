@@ -1,0 +1,204 @@
+// Stand-ins for the host application's parts that the FSO update uses, kept in memory: the FSO module
+// behind a server, the stream converter and cipher, the zip compressor and the drive container of a window.
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using Core.Lib.Events;
+using Core.Lib.Interface;
+using Core.Lib.Safety;
+
+namespace Core.Lib.Interface
+{
+    /// <summary>A server whose drives carry an FSO module: resets are counted and SAP messages wait until read.</summary>
+    public class FsoServer : Server
+    {
+        public int FsoResets { get; private set; }
+
+        public Queue<SapMsg> FsoMessages { get; } = new Queue<SapMsg>();
+
+        public override SapMsg ReadMessageFromFSOModule(int channel, int node) =>
+            this.DriveConnected(channel, node) && this.FsoMessages.Count > 0 ? this.FsoMessages.Dequeue() : SapMsg.SAP_EMPTY;
+
+        public override bool ResetFSOModule(int channel, int node)
+        {
+            if (!base.ResetFSOModule(channel, node))
+            {
+                return false;
+            }
+
+            this.FsoResets++;
+            return true;
+        }
+    }
+}
+
+namespace Core.Lib.Streams
+{
+    /// <summary>Copies a stream from its start.</summary>
+    public class StreamConverter : IStreamConverter
+    {
+        public MemoryStream ToMemoryStream(Stream stream)
+        {
+            var memoryStream = new MemoryStream();
+            if (stream.CanSeek)
+            {
+                stream.Position = 0;
+            }
+
+            stream.CopyTo(memoryStream);
+            memoryStream.Position = 0;
+            return memoryStream;
+        }
+
+        public byte[] ToArray(Stream stream) => this.ToMemoryStream(stream).ToArray();
+    }
+
+    /// <summary>AES keyed by the SHA-256 of the key text; the cipher text starts with its IV.</summary>
+    public class StreamProtection : IStreamProtection
+    {
+        public Stream Decrypt(Stream stream, string key)
+        {
+            var data = ReadToEnd(stream);
+            using (var aes = CreateAes(key))
+            {
+                aes.IV = data.Take(aes.BlockSize / 8).ToArray();
+                return new MemoryStream(aes.CreateDecryptor().TransformFinalBlock(data, aes.IV.Length, data.Length - aes.IV.Length));
+            }
+        }
+
+        public Stream Encrypt(Stream stream, string key)
+        {
+            var data = ReadToEnd(stream);
+            using (var aes = CreateAes(key))
+            {
+                aes.GenerateIV();
+                return new MemoryStream(aes.IV.Concat(aes.CreateEncryptor().TransformFinalBlock(data, 0, data.Length)).ToArray());
+            }
+        }
+
+        private static Aes CreateAes(string key)
+        {
+            var aes = Aes.Create();
+            using (var sha = SHA256.Create())
+            {
+                aes.Key = sha.ComputeHash(Encoding.UTF8.GetBytes(key));
+            }
+
+            return aes;
+        }
+
+        private static byte[] ReadToEnd(Stream stream)
+        {
+            var memoryStream = new MemoryStream();
+            stream.CopyTo(memoryStream);
+            return memoryStream.ToArray();
+        }
+    }
+}
+
+namespace Core.Lib.Files.Zip
+{
+    /// <summary>Reads zip archives; data that is no zip archive holds no entries.</summary>
+    public class Compressor : ICompressor
+    {
+        public List<ZipStream> Decompress(string path, bool keepStructure)
+        {
+            using (var file = File.OpenRead(path))
+            {
+                return this.Decompress(file, keepStructure);
+            }
+        }
+
+        public List<ZipStream> Decompress(Stream stream, bool keepStructure)
+        {
+            try
+            {
+                using (var archive = new ZipArchive(stream, ZipArchiveMode.Read, true))
+                {
+                    return archive.Entries.Where(x => x.Name.Length > 0).Select(x => new ZipStream(keepStructure ? x.FullName : x.Name, Copy(x))).ToList();
+                }
+            }
+            catch (InvalidDataException)
+            {
+                return new List<ZipStream>();
+            }
+        }
+
+        private static Stream Copy(ZipArchiveEntry entry)
+        {
+            var memoryStream = new MemoryStream();
+            using (var entryStream = entry.Open())
+            {
+                entryStream.CopyTo(memoryStream);
+            }
+
+            memoryStream.Position = 0;
+            return memoryStream;
+        }
+    }
+}
+
+namespace Core.Lib.ViewModel
+{
+    /// <summary>Holds the drive a window is attached to and passes on its connection and authentication events.</summary>
+    public class UiDriveContainer : IUiDriveContainer
+    {
+        private readonly IDriveService driveService;
+        private EventHandler<ConnectionChangedEventArgs> connectionChanged;
+        private EventHandler<UserAuthenticationStateChangedEventArgs> userAuthenticationStateChanged;
+
+        public UiDriveContainer(IDriveService driveService)
+        {
+            this.driveService = driveService;
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public IUiDrive Drive { get; private set; }
+
+        public void AttachToDrive(int channel, int node)
+        {
+            this.DetachDrive();
+            this.Drive = this.driveService.GetDrive(channel, node);
+            if (this.Drive != null)
+            {
+                this.Drive.ConnectionChanged += this.OnConnectionChanged;
+                this.Drive.UserAuthenticationStateChanged += this.OnUserAuthenticationStateChanged;
+            }
+
+            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(this.Drive)));
+        }
+
+        public void DetachDrive()
+        {
+            if (this.Drive == null)
+            {
+                return;
+            }
+
+            this.Drive.ConnectionChanged -= this.OnConnectionChanged;
+            this.Drive.UserAuthenticationStateChanged -= this.OnUserAuthenticationStateChanged;
+            this.Drive = null;
+            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(this.Drive)));
+        }
+
+        public void Subscribe(EventHandler<ConnectionChangedEventArgs> handler) => this.connectionChanged += handler;
+
+        public void Unsubscribe(EventHandler<ConnectionChangedEventArgs> handler) => this.connectionChanged -= handler;
+
+        public void Subscribe(EventHandler<UserAuthenticationStateChangedEventArgs> handler) => this.userAuthenticationStateChanged += handler;
+
+        public void Unsubscribe(EventHandler<UserAuthenticationStateChangedEventArgs> handler) => this.userAuthenticationStateChanged -= handler;
+
+        public void Dispose() => this.DetachDrive();
+
+        private void OnConnectionChanged(object sender, ConnectionChangedEventArgs e) => this.connectionChanged?.Invoke(sender, e);
+
+        private void OnUserAuthenticationStateChanged(object sender, UserAuthenticationStateChangedEventArgs e) => this.userAuthenticationStateChanged?.Invoke(sender, e);
+    }
+}
