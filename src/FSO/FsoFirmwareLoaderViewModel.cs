@@ -134,6 +134,7 @@ namespace FirmwareManager.FSO
             view = new FsoFirmwareLoaderView(eventAggregator)
             {
                 DataContext = this,
+                IsActive = driveContainer?.Drive?.IsConnected ?? false,
                 CanClose = () => CanClose
             };
             view.Dispose = () =>

@@ -5,9 +5,9 @@ using Core.Interfaces;
 namespace FirmwareManager.FSO
 {
     /// <summary>
-    /// Reads the lowest drive firmware version per module type from the host settings, e.g.
-    /// "FsoLowestSupportedDriveFirmwareVersion.Fso12" = "2.3". A type without a readable entry is
-    /// not supported and gives null.
+    /// Reads the lowest drive firmware version per module type from the host settings, under
+    /// "FsoLowestSupportedDriveFirmwareVersion." and the type's name. A type without a readable
+    /// entry is not supported and gives null.
     /// </summary>
     internal class FsoLowestSupportedDriveFirmwareVersions : IFsoLowestSupportedDriveFirmwareVersions
     {

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Threading;
 using Core.Common;
-using Core.Lib.Events;
 using FirmwareManager.Common;
 using FirmwareManager.FSO;
 using Microsoft.Practices.Prism.PubSubEvents;

@@ -1,7 +1,9 @@
 using System;
+using System.IO;
 using Core.Common;
 using Core.Lib.BaseClass;
 using FirmwareManager.Common;
+using FirmwareManager.Common.Providers;
 using FirmwareManager.FSO;
 using Xunit;
 
@@ -10,25 +12,35 @@ namespace FirmwareManager.Tests.Fso
     public class FsoUploadAndVerificationTests
     {
         [Fact]
-        public void UploadWritesTheFiveFilesWithTheFsoResetsAndLogins()
+        public void SafetyBackupUploadAndVerificationUpdateTheModule()
         {
             using var host = new TestHost();
             var server = host.AddFso(FsoTestHost.V1);
             var path = host.WritePackage(FsoTestHost.V1_1);
             server.FsoMessages.Enqueue(Core.Lib.Safety.SapMsg.SAP_MESSAGE);
+            var names = host.Resolve<IBackupFileNameProvider>();
+            names.BackupType = BackupType.SafetyBackup;
+            names.SetDefaultPath(host.Drive);
+            var provider = host.Resolve<FirmwareManager.FSO.IDeterminateProgressViewModelProvider>();
+            var context = host.Resolve<IFsoWorkHandlerContext>();
+            var reader = host.Resolve<IFsoPackageReader>();
+            reader.Initialize(path);
 
-            var progress = Upload(host, path);
+            Assert.Equal(ProgressState.Success, TestHost.Run(provider.GetSafetyBackupProgressViewModel(host.Drive, names)));
+            var upload = provider.GetFsoFirmwareUploadProgressViewModel(host.Drive, reader, context, "upload");
+            Assert.Equal(ProgressState.Success, TestHost.Run(upload));
+            Assert.Equal(2, server.FsoResets);
+            Assert.Equal(ProgressState.Success, TestHost.Run(provider.GetFsoVerificationProgressViewModel(host.Drive, reader, context, "verification")));
 
-            Assert.Equal(ProgressState.Success, TestHost.Run(progress));
+            Assert.True(File.Exists(names.Path));
             Assert.Equal(FsoTestHost.Vers(FsoTestHost.Fso12PartNumber, FsoTestHost.V1_1), host.Drive.Files[FsoFileNames.FSOVERS]);
             Assert.Equal(FsoTestHost.Cpu1, host.Drive.Files[FsoFileNames.CPU1FIRM]);
             Assert.Equal(FsoTestHost.Cpu2, host.Drive.Files[FsoFileNames.CPU2FIRM]);
             Assert.Equal(FsoTestHost.Fpga, host.Drive.Files[FsoFileNames.FPGAFIRM]);
             Assert.Equal(FsoTestHost.Dyn, host.Drive.Files[FsoFileNames.FSODYN]);
-            Assert.Equal(2, server.FsoResets);
             Assert.Equal(1, host.Drive.Reboots);
             Assert.Empty(server.FsoMessages);
-            Assert.Equal(100, progress.CurrentProgress);
+            Assert.Equal(100, upload.CurrentProgress);
         }
 
         [Fact]
@@ -48,7 +60,6 @@ namespace FirmwareManager.Tests.Fso
         }
 
         [Theory]
-        [InlineData(FsoTestHost.V1_1, true, null, ProgressState.Success)]
         [InlineData(FsoTestHost.V1, true, null, ProgressState.Failed)]
         [InlineData(FsoTestHost.V1_1, false, null, ProgressState.Failed)]
         [InlineData(FsoTestHost.V1_1, true, "8000", ProgressState.Failed)]
@@ -72,8 +83,7 @@ namespace FirmwareManager.Tests.Fso
                 host.Drive.FaultLog.Add(new FaultLogMessage { Fault = " b791", AuxCode = newFaultAuxCode, Time = DateTime.Now });
             }
 
-            var provider = host.Resolve<IDeterminateProgressViewModelProvider>();
-            var progress = provider.GetFsoVerificationProgressViewModel(host.Drive, host.Resolve<IFsoPackageReader>(), context, "verification");
+            var progress = host.Resolve<FirmwareManager.FSO.IDeterminateProgressViewModelProvider>().GetFsoVerificationProgressViewModel(host.Drive, host.Resolve<IFsoPackageReader>(), context, "verification");
 
             Assert.Equal(expected, TestHost.Run(progress));
             Assert.Equal(expected == ProgressState.Success, ((FsoFirmwareVersionCheckResult)progress.HandlerResultValue).Success);
@@ -83,7 +93,7 @@ namespace FirmwareManager.Tests.Fso
         {
             var reader = host.Resolve<IFsoPackageReader>();
             reader.Initialize(path);
-            return host.Resolve<IDeterminateProgressViewModelProvider>().GetFsoFirmwareUploadProgressViewModel(host.Drive, reader, host.Resolve<IFsoWorkHandlerContext>(), "upload");
+            return host.Resolve<FirmwareManager.FSO.IDeterminateProgressViewModelProvider>().GetFsoFirmwareUploadProgressViewModel(host.Drive, reader, host.Resolve<IFsoWorkHandlerContext>(), "upload");
         }
     }
 }
