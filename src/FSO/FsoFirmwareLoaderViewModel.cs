@@ -82,7 +82,7 @@ namespace FirmwareManager.FSO
             }
         }
 
-        protected Guid SharedViewModelIdentifer { get; }
+        private Guid SharedViewModelIdentifer { get; }
 
         public void AttachToDrive(int channel, int node)
         {

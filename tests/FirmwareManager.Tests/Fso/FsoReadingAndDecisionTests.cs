@@ -104,10 +104,10 @@ namespace FirmwareManager.Tests.Fso
             Assert.True(read.Wait(TimeSpan.FromSeconds(30)));
             information.Initialize(id, container, data);
             var compatibility = (FsoCompatibilityInfoViewModel)information.CompatibilityInfoViewModel;
-            compatibility.StartUploadingCommand.Execute();
-
             Assert.Equal(FsoFirmwareState.ReadyToUpdate, ((FsoFirmwareInfoViewModel)information.PackageFirmwareInfoViewModel).State);
             Assert.True(compatibility.StartUploadingCommand.CanExecute());
+            compatibility.StartUploadingCommand.Execute();
+
             Assert.Equal(FsoModuleType.Fso12, accepted.FsoModuleType);
             Assert.Equal("001.001.000.000", accepted.FirmwareVersion);
             Assert.Equal(path, accepted.FsoFirmwarePackagePath);
