@@ -53,11 +53,14 @@ namespace FirmwareManager.FirmwareLoader
 
     public IFirmwareMetadataViewModel DeviceMetadataViewModel { get; private set; }
 
+    public bool IsViewActive => this.IsDeviceConnected();
+
     public void Configure()
     {
       // Refreshes the notice, then the metadata. Kind and software version are passed only while
       // connected.
       this.NotifyPropertyChanged(nameof (DeviceCustomizationDetected));
+      this.NotifyPropertyChanged(nameof (IsViewActive));
       if (this.IsDeviceConnected())
         this.DeviceMetadataViewModel.Configure(FirmwareMetadataSource.OnlineDrive, new MetadataConfiguration(string.Empty, this.deviceContainer.Kind, this.deviceContainer.SystemSoftwareVersion, true, "FirmwareManager/FirmwareLoader/DriveMetadataTitle"));
       else

@@ -33,7 +33,7 @@ namespace FirmwareManager.FirmwareLoader
     /// <summary>
     /// Inactive when there is no container, so it is false after dispose.
     /// </summary>
-    protected override bool IsViewActive => this.driveContainer?.IsConnected ?? false;
+    public override bool IsViewActive => this.driveContainer?.IsConnected ?? false;
 
     public void AttachToDrive(int channel, int node)
     {

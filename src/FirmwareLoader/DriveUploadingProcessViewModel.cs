@@ -831,7 +831,7 @@ namespace FirmwareManager.FirmwareLoader
             // When the restore requires local control, a specific result is reported instead of a
             // generic restore failure.
             var uploadingResult = IsDriveNeedsLocalControlForRestore(driveContainer)
-                ? UploadingProcessResult.ChangeControlModeToLocalForRestore
+                ? UploadingProcessResult.RemoteRestoreFailed
                 : UploadingProcessResult.RestoreFailed;
 
             PublishFirmwareUploadFinishedEvent(uploadingResult, ProcessedFirmwareInfo?.PackageInfo?.FirmwareVersionText, ParametersBackupPathManager.Path);

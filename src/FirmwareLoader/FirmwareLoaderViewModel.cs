@@ -1,10 +1,7 @@
 using System;
 using FirmwareManager.Common;
-using FirmwareManager.Common.Device.Models;
 using FirmwareManager.Common.Events;
-using FirmwareManager.Common.LocalAdministration;
 using FirmwareManager.Common.Models;
-using FirmwareManager.Common.UploadProcessLogger;
 using Core.Lib.Events;
 using Core.Lib.Interface;
 using Core.Lib.SerialPorts;
@@ -33,7 +30,7 @@ namespace FirmwareManager.FirmwareLoader
 
         public abstract bool CanClose { get; }
 
-        protected abstract bool IsViewActive { get; }
+        public abstract bool IsViewActive { get; }
 
         public FirmwareLoaderViewModel(ICustomLogger logger, IEventAggregator eventAggregator, IPackageSelectorViewModel packageSelectorViewModel, ISummaryViewModel summaryViewModel)
         {

@@ -71,7 +71,7 @@ namespace FirmwareManager.FirmwareLoader
 		/// <summary>
 		/// Gets a value indicating whether IsViewActive.
 		/// </summary>
-		protected override bool IsViewActive
+		public override bool IsViewActive
 		{
 			get
 			{

@@ -102,7 +102,7 @@ public class SerialDeviceUploadingProcessViewModel : UploadingProcessViewModel, 
         // one is built for the current port and firmware on every initialization.
         this.FirmwareUploadViewModel.DeterminateProgressViewModel?.Dispose();
         this.FirmwareUploadViewModel.DeterminateProgressViewModel =
-            this.DeterminateProgressViewModelProvider.GetFirmwareUploadProgressViewModel(this.DriveComPort, this.ProcessedFirmwareInfo, this.FirmwareUploadGridHeaderXPath, this.FirmwareUploadInProgressXPath, this.FirmwareUploadEstimatedTimeInMinutes);
+            this.DeterminateProgressViewModelProvider.GetFirmwareUploadProgressViewModel(this.DriveComPort, this.ProcessedFirmwareInfo, FirmwareUploadGridHeaderXPath, FirmwareUploadInProgressXPath, this.FirmwareUploadEstimatedTimeInMinutes);
         // Refreshes the estimate shown to the user, which EstimatedTimeInMinutes now reads from
         // the new progress view model.
         this.UpdateEstimatedOperationTime();
@@ -112,18 +112,18 @@ public class SerialDeviceUploadingProcessViewModel : UploadingProcessViewModel, 
     {
         var taskResults = new List<TaskResult>
                           {
-                              new TaskResult(this.LocalizationProvider.GetTranslation(this.FirmwareUploadGridHeaderXPath), TaskResultState.Failed),
+                              new TaskResult(this.LocalizationProvider.GetTranslation(FirmwareUploadGridHeaderXPath), TaskResultState.Failed),
                           };
 
         // The long message is used only when both the drive name and the processed firmware
         // version are known. Otherwise the short generic text is shown.
         var content = this.IsDriveNameAndProcessedFirmareVersionAvailable()
-                          ? this.FirmwareUploadFailedLongXPath
-                          : this.FirmwareUpdateFailedShortXPath;
+                          ? FirmwareUploadFailedLongXPath
+                          : FirmwareUpdateFailedShortXPath;
 
         // Reconnect failure reuses the upload-failed texts but has its own dialog id and close
         // handler, so it is reported as ReconnectFailed rather than UploadingFailed.
-        this.ShowOperationResultDialog(this.DialogErrorCaptionXPath, content, this.DialogNextButtonXPath, taskResults, Guid.Parse("0FC0AD32-FD40-44AE-8CFD-2ADE1FCBEE3C"), false,
+        this.ShowOperationResultDialog(DialogErrorCaptionXPath, content, DialogNextButtonXPath, taskResults, Guid.Parse("0FC0AD32-FD40-44AE-8CFD-2ADE1FCBEE3C"), false,
                                        this.OnFirmwareDriveReconnectFailedDialogClosed);
     }
 
@@ -131,14 +131,14 @@ public class SerialDeviceUploadingProcessViewModel : UploadingProcessViewModel, 
     {
         var taskResults = new List<TaskResult>
                           {
-                              new TaskResult(this.LocalizationProvider.GetTranslation(this.FirmwareUploadGridHeaderXPath), TaskResultState.Failed),
+                              new TaskResult(this.LocalizationProvider.GetTranslation(FirmwareUploadGridHeaderXPath), TaskResultState.Failed),
                           };
 
         var content = this.IsDriveNameAndProcessedFirmareVersionAvailable()
-                          ? this.FirmwareUploadFailedLongXPath
-                          : this.FirmwareUpdateFailedShortXPath;
+                          ? FirmwareUploadFailedLongXPath
+                          : FirmwareUpdateFailedShortXPath;
 
-        this.ShowOperationResultDialog(this.DialogErrorCaptionXPath, content, this.DialogNextButtonXPath, taskResults, Guid.Parse("4FFAA48F-0793-47A9-80FF-ACAEE83908D1"), false,
+        this.ShowOperationResultDialog(DialogErrorCaptionXPath, content, DialogNextButtonXPath, taskResults, Guid.Parse("4FFAA48F-0793-47A9-80FF-ACAEE83908D1"), false,
                                        this.OnFirmwareUploadFailedDialogClosed);
     }
 
@@ -152,16 +152,16 @@ public class SerialDeviceUploadingProcessViewModel : UploadingProcessViewModel, 
     {
         var taskResults = new List<TaskResult>
                           {
-                              new TaskResult(this.LocalizationProvider.GetTranslation(this.FirmwareUploadGridHeaderXPath), TaskResultState.Success),
+                              new TaskResult(this.LocalizationProvider.GetTranslation(FirmwareUploadGridHeaderXPath), TaskResultState.Success),
                           };
 
         var content = this.IsDriveNameAndProcessedFirmareVersionAvailable()
-                          ? this.FirmwareUploadedSuccessfullyLongXPath
-                          : this.FirmwareUpdateSucceededShortXPath;
+                          ? FirmwareUploadedSuccessfullyLongXPath
+                          : FirmwareUpdateSucceededShortXPath;
 
         // Only the success dialog passes true here. Its close handler also sends the success
         // report.
-        this.ShowOperationResultDialog(this.DialogDoneCaptionXPath, content, this.DialogNextButtonXPath, taskResults, Guid.Parse("AE10D46B-3CF6-47C3-A1BD-BF5FE4CEFD1A"), true,
+        this.ShowOperationResultDialog(DialogDoneCaptionXPath, content, DialogNextButtonXPath, taskResults, Guid.Parse("AE10D46B-3CF6-47C3-A1BD-BF5FE4CEFD1A"), true,
                                        this.OnFirmwareUploadSucceededDialogClosed);
     }
 
@@ -226,20 +226,20 @@ public class SerialDeviceUploadingProcessViewModel : UploadingProcessViewModel, 
     /// </summary>
     private void ConfigureFirmwareUploadViewModel()
     {
-        this.FirmwareUploadViewModel = new ProgressBarStackItemViewModel(this.LocalizationProvider, this.FirmwareUploadGridHeaderXPath);
+        this.FirmwareUploadViewModel = new ProgressBarStackItemViewModel(this.LocalizationProvider, FirmwareUploadGridHeaderXPath);
         this.ProgressBarsStackControlViewModel.Add(this.FirmwareUploadViewModel);
     }
 
     private void ConfigureNotes()
     {
-        this.NotesBeforeTheProcedure.Initialize(this.NotesHeaderXPath, new List<String>
+        this.NotesBeforeTheProcedure.Initialize(NotesHeaderXPath, new List<String>
                                                                        {
                                                                            "FirmwareManager/Common/Views/StopTheDriveNoteGeneric",
                                                                            "FirmwareManager/Common/Views/ConnectUsb",
                                                                            "FirmwareManager/Common/Views/ConnectPower",
                                                                        });
 
-        this.NotesDuringTheProcedure.Initialize(this.NotesHeaderXPath, new List<String>
+        this.NotesDuringTheProcedure.Initialize(NotesHeaderXPath, new List<String>
                                                                        {
                                                                            "FirmwareManager/Common/Views/DoNotRemoveUsb",
                                                                            "FirmwareManager/Common/Views/DoNotCloseDC",

@@ -8,6 +8,7 @@ namespace FirmwareManager.FirmwareLoader
 	using System.Windows;
 
 	using Core.Lib;
+	using Core.Lib.Events;
 	using Core.Lib.Interface;
 	using Core.Lib.SerialPorts;
 	using Core.Lib.UserControls.MessageWindowServices;
