@@ -1,4 +1,3 @@
-using System.Linq;
 using Core.Common;
 using Core.Lib.Interface;
 using Core.Lib.SerialPorts;
