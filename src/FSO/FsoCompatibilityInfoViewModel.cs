@@ -1,6 +1,7 @@
 using Core.Lib.Events;
 using Core.Lib.Interface;
 using Core.Lib.ViewModel;
+using FirmwareManager.FirmwareLoader;
 using FirmwareManager.FirmwareLoader.Models;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.PubSubEvents;

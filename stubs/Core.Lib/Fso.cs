@@ -1,5 +1,5 @@
 // Stand-ins for the host application's parts that the FSO update uses, kept in memory: the FSO module
-// behind a server, the stream converter and cipher, the zip compressor and the drive container of a window.
+// behind a server, the stream converter and cipher and the zip compressor.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -140,65 +140,5 @@ namespace Core.Lib.Files.Zip
             memoryStream.Position = 0;
             return memoryStream;
         }
-    }
-}
-
-namespace Core.Lib.ViewModel
-{
-    /// <summary>Holds the drive a window is attached to and passes on its connection and authentication events.</summary>
-    public class UiDriveContainer : IUiDriveContainer
-    {
-        private readonly IDriveService driveService;
-        private EventHandler<ConnectionChangedEventArgs> connectionChanged;
-        private EventHandler<UserAuthenticationStateChangedEventArgs> userAuthenticationStateChanged;
-
-        public UiDriveContainer(IDriveService driveService)
-        {
-            this.driveService = driveService;
-        }
-
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        public IUiDrive Drive { get; private set; }
-
-        public void AttachToDrive(int channel, int node)
-        {
-            this.DetachDrive();
-            this.Drive = this.driveService.GetDrive(channel, node);
-            if (this.Drive != null)
-            {
-                this.Drive.ConnectionChanged += this.OnConnectionChanged;
-                this.Drive.UserAuthenticationStateChanged += this.OnUserAuthenticationStateChanged;
-            }
-
-            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(this.Drive)));
-        }
-
-        public void DetachDrive()
-        {
-            if (this.Drive == null)
-            {
-                return;
-            }
-
-            this.Drive.ConnectionChanged -= this.OnConnectionChanged;
-            this.Drive.UserAuthenticationStateChanged -= this.OnUserAuthenticationStateChanged;
-            this.Drive = null;
-            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(this.Drive)));
-        }
-
-        public void Subscribe(EventHandler<ConnectionChangedEventArgs> handler) => this.connectionChanged += handler;
-
-        public void Unsubscribe(EventHandler<ConnectionChangedEventArgs> handler) => this.connectionChanged -= handler;
-
-        public void Subscribe(EventHandler<UserAuthenticationStateChangedEventArgs> handler) => this.userAuthenticationStateChanged += handler;
-
-        public void Unsubscribe(EventHandler<UserAuthenticationStateChangedEventArgs> handler) => this.userAuthenticationStateChanged -= handler;
-
-        public void Dispose() => this.DetachDrive();
-
-        private void OnConnectionChanged(object sender, ConnectionChangedEventArgs e) => this.connectionChanged?.Invoke(sender, e);
-
-        private void OnUserAuthenticationStateChanged(object sender, UserAuthenticationStateChangedEventArgs e) => this.userAuthenticationStateChanged?.Invoke(sender, e);
     }
 }
