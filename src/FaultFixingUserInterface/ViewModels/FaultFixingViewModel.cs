@@ -824,10 +824,11 @@ namespace FirmwareManager.FaultFixingUserInterface.ViewModels
         private void OnBackupProgressNotifyPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             // Only settled backup states are handled, and only while the procedure is still in the
-            // backup phase. CanceledDuringCancelling and Error are ignored here, so each backup
+            // backup phase. InProgress, CanceledDuringCancelling and Error are ignored here, so each backup
             // outcome is logged and appended to the task results exactly once.
             if (e.PropertyName is nameof(BackupProgress.ProgressState)
                 && ProcedureProgressState is UpdateProcedureProgress.BackupInProgress
+                && BackupProgress.ProgressState is not ProgressState.InProgress
                 && BackupProgress.ProgressState is not ProgressState.CanceledDuringCancelling
                 && BackupProgress.ProgressState is not ProgressState.Error)
             {
@@ -888,6 +889,7 @@ namespace FirmwareManager.FaultFixingUserInterface.ViewModels
             // OnFinishProcedure run once per upload.
             if (e.PropertyName is nameof(FaultFixingProgress.ProgressState)
                 && ProcedureProgressState is UpdateProcedureProgress.UpdateInProgress
+                && FaultFixingProgress.ProgressState is not ProgressState.InProgress
                 && FaultFixingProgress.ProgressState is not ProgressState.CanceledDuringCancelling
                 && FaultFixingProgress.ProgressState is not ProgressState.Error)
             {
