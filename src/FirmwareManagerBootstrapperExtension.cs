@@ -35,7 +35,7 @@ namespace FirmwareManager
 			this.Container.RegisterType<IDataDirectoryManager, DataDirectoryManager>();
 			this.Container.RegisterType<ISwCompatibilityDbContextFactory, SwCompatibilityDbContextFactory>();
 			this.Container.RegisterType<ICompatibilityFinder, CompatibilityFinder>();
-			this.Container.RegisterType<IDeterminateProgressViewModelProvider, DeterminateProgressViewModelProvider>();
+			this.Container.RegisterType<Common.Providers.IDeterminateProgressViewModelProvider, Common.Providers.DeterminateProgressViewModelProvider>();
 			this.Container.RegisterType<IFaultFixingSettingsViewModel, FaultFixingSettingsViewModel>();
 			this.Container.RegisterType<IDriveRecoveryProcedureViewModelProvider, DriveRecoveryProcedureViewModelProvider>();
 			this.Container.RegisterType<ITaskResultHandler, TaskResultHandler>();
@@ -54,6 +54,7 @@ namespace FirmwareManager
 
 			this.Container.RegisterType<IDatabaseInitializerFactory<SwCompatibilityDbContext>, SwCompatibilityDatabaseInitializerFactory>(DatabaseInitializationStrategy.DropCreateAlways.ToString(),
 				new InjectionConstructor(DatabaseInitializationStrategy.DropCreateAlways, typeof(IDbContextDataProvider<SwCompatibilityDbContext>)));
+			this.Container.RegisterType<IDbContextDataProvider<SwCompatibilityDbContext>, SwCompatibilityDataProvider>();
 
 			// Work handlers share one interface and are told apart only by name. Resolving by a
 			// name not listed here fails, and adding a handler needs a new unique name.

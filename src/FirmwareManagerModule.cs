@@ -548,10 +548,10 @@ namespace FirmwareManager
             // The handler is removed on any upload result, so each window reports at most once.
             viewModel.ServicePackUploadFinished -= this.OnServicePackUploadFinished;
 
-            if (e.ProgressState == ProgressState.Finished)
+            if (e.ProgressState == ProgressState.Error)
             {
-                // When the upload finishes, the fault fixing window closes and drive recovery is
-                // tried next.
+                // When the first upload with a log fails, the fault fixing window closes and drive
+                // recovery is tried next.
                 this.WindowActivator.CloseWindow(viewModel);
 
                 this.TryLaunchDriveRecovery();

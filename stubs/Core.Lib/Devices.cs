@@ -111,7 +111,7 @@ namespace Core.Lib.Interface
         public void FailConnection() => this.DriveConnectionFailure?.Invoke(this, new DriveConnectionFailureEventArgs());
     }
 
-    /// <summary>The server that reaches the drives it holds.</summary>
+    /// <summary>The server that reaches the drives it holds and their FSO modules.</summary>
     public class Server : IServer
     {
         public List<Drive> Drives { get; } = new List<Drive>();
@@ -155,9 +155,25 @@ namespace Core.Lib.Interface
             return drive?.IsConnected == true && drive.Values.TryGetValue(parts[2], out var value) ? value : null;
         }
 
-        public virtual SapMsg ReadMessageFromFSOModule(int channel, int node) => SapMsg.SAP_EMPTY;
+        /// <summary>Resets of the drives' FSO modules.</summary>
+        public int FsoResets { get; private set; }
 
-        public virtual bool ResetFSOModule(int channel, int node) => this.DriveConnected(channel, node);
+        /// <summary>SAP messages of the FSO modules, waiting until read.</summary>
+        public Queue<SapMsg> FsoMessages { get; } = new Queue<SapMsg>();
+
+        public SapMsg ReadMessageFromFSOModule(int channel, int node) =>
+            this.DriveConnected(channel, node) && this.FsoMessages.Count > 0 ? this.FsoMessages.Dequeue() : SapMsg.SAP_EMPTY;
+
+        public bool ResetFSOModule(int channel, int node)
+        {
+            if (!this.DriveConnected(channel, node))
+            {
+                return false;
+            }
+
+            this.FsoResets++;
+            return true;
+        }
     }
 
     /// <summary>The drives of a server, one of them active.</summary>

@@ -1,41 +1,13 @@
-// Stand-ins for the host application's parts that the FSO update uses, kept in memory: the FSO module
-// behind a server, the stream converter and cipher and the zip compressor.
+// Stand-ins for the host application's parts that the FSO update uses: the stream converter and cipher
+// and the zip compressor.
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
-using Core.Lib.Events;
 using Core.Lib.Interface;
-using Core.Lib.Safety;
-
-namespace Core.Lib.Interface
-{
-    /// <summary>A server whose drives carry an FSO module: resets are counted and SAP messages wait until read.</summary>
-    public class FsoServer : Server
-    {
-        public int FsoResets { get; private set; }
-
-        public Queue<SapMsg> FsoMessages { get; } = new Queue<SapMsg>();
-
-        public override SapMsg ReadMessageFromFSOModule(int channel, int node) =>
-            this.DriveConnected(channel, node) && this.FsoMessages.Count > 0 ? this.FsoMessages.Dequeue() : SapMsg.SAP_EMPTY;
-
-        public override bool ResetFSOModule(int channel, int node)
-        {
-            if (!base.ResetFSOModule(channel, node))
-            {
-                return false;
-            }
-
-            this.FsoResets++;
-            return true;
-        }
-    }
-}
 
 namespace Core.Lib.Streams
 {

@@ -6,6 +6,10 @@ using System.Threading;
 using Core.Backup;
 using Core.Common;
 using Core.Interfaces;
+using Core.Lib.Files.Zip;
+using Core.Lib.Streams;
+using Core.Lib.ViewModel;
+using Core.Safety;
 using Core.Lib.Files;
 using Core.Lib.SwCompatibility.Interfaces;
 using Core.Lib.Interface;
@@ -21,12 +25,6 @@ using Core.Properties;
 using Core.Providers;
 using Core.Utils.Interfaces;
 using FirmwareManager.Common;
-using FirmwareManager.Common.Providers;
-using FirmwareManager.Common.WorkHandlers;
-using FirmwareManager.SwCompatibility;
-using FirmwareManager.SwCompatibility.Interfaces;
-using FirmwareManager.SwCompatibility.Managers;
-using FirmwareManager.SwCompatibility.Managers.Initializers;
 using Microsoft.Practices.Prism.PubSubEvents;
 using Microsoft.Practices.Unity;
 
@@ -73,33 +71,25 @@ namespace FirmwareManager.Tests
             c.RegisterType<IPackageReaderSelector, PackageReaderSelector>();
             c.RegisterType<IControlBoardAndUnitNameConverter, ControlBoardAndUnitNameConverter>();
 
-            // What the module's bootstrapper extension registers for these classes.
-            c.RegisterType<IConnectionManagementTimeouts, ConnectionManagementTimeouts>();
-            c.RegisterType<IFirmwareManagerPathProvider, FirmwareManagerPathProvider>();
-            c.RegisterType<IBackupFileNameProvider, BackupFileNameProvider>();
-            c.RegisterType<IDeterminateProgressViewModelProvider, DeterminateProgressViewModelProvider>();
-            c.RegisterType<ITaskResultHandler, TaskResultHandler>();
-            c.RegisterType<IWorkHandler, BackupWorkHandler>("BackupWorkHandler");
-            c.RegisterType<IWorkHandler, RestoreWorkHandler>("RestoreWorkHandler");
-            c.RegisterType<IWorkHandler, SafetyBackupWorkHandler>("SafetyBackupWorkHandler");
-            c.RegisterType<IFb14SupportPackageProvider, Fb14SupportPackageProvider>();
-            c.RegisterType<IFB14DriveExplorer, FB14DriveExplorer>();
-            c.RegisterType<IConnectedDrivesExplorer, ConnectedDrivesExplorer>();
             c.RegisterType<ISwVersionParser, SwVersionParser>();
             c.RegisterInstance<IDriveFileSystem>(new DriveFileSystem(this.Server));
-            c.RegisterType<ISwCompatibilityDBReader, SwCompatibilityDBReader>();
-            c.RegisterType<IDataDirectoryManager, DataDirectoryManager>();
-            c.RegisterType<ISwCompatibilityDbContextFactory, SwCompatibilityDbContextFactory>();
-            c.RegisterType<ICompatibilityFinder, CompatibilityFinder>();
-            c.RegisterType<IFb14FaultChecker, Fb14FaultChecker>();
-            c.RegisterType<IDbContextDataProvider<SwCompatibilityDbContext>, SwCompatibilityDataProvider>();
-            foreach (var strategy in new[] { DatabaseInitializationStrategy.CreateIfNotExists, DatabaseInitializationStrategy.DropCreateAlways })
-            {
-                c.RegisterType<IDatabaseInitializerFactory<SwCompatibilityDbContext>, SwCompatibilityDatabaseInitializerFactory>(strategy.ToString(), new InjectionConstructor(strategy, typeof(IDbContextDataProvider<SwCompatibilityDbContext>)));
-            }
+            c.RegisterType<IUiDriveContainer, UiDriveContainer>();
+            c.RegisterInstance<IConfigurationSettingsProvider>(this.ConfigurationSettings);
+            c.RegisterType<ISafetyAuthorizer, SafetyAuthorizer>();
+            c.RegisterType<IStreamConverter, StreamConverter>();
+            c.RegisterType<IStreamProtection, StreamProtection>();
+            c.RegisterType<ICompressor, Compressor>();
+
+            c.RegisterInstance<IActiveDriveService>(this.DriveService);
+
+            // The module's constructor fills the container through its extensions; it keeps the
+            // message window service, the menu bar and the window services, which are WPF.
+            this.Module = new FirmwareManagerModule(c, c.Resolve<ILocalizationProvider>(), null, null, null, this.Logger, this.DriveService, this.DriveService, this.GlobalInfo, c.Resolve<IEventAggregator>(), null, null, null);
         }
 
         public UnityContainer Container { get; } = new UnityContainer();
+
+        public FirmwareManagerModule Module { get; }
 
         public string Folder { get; }
 
@@ -118,6 +108,8 @@ namespace FirmwareManager.Tests
         public UnicosLoadingPackageUploaderFactory Uploads { get; } = new UnicosLoadingPackageUploaderFactory();
 
         public CoreSettings Settings { get; } = new CoreSettings();
+
+        public ConfigurationSettingsProvider ConfigurationSettings { get; } = new ConfigurationSettingsProvider();
 
         public GlobalInfo GlobalInfo { get; } = new GlobalInfo();
 

@@ -15,8 +15,7 @@ namespace FirmwareManager.Tests.DriveRecovery
         [Fact]
         public void RecoveryLoadsTheMemoryStickPackageOfTheDevicesBoardOnItsPort()
         {
-            using var host = new TestHost().WithLoader();
-            host.Container.RegisterType<IDriveRecoveryProcedureViewModelProvider, DriveRecoveryProcedureViewModelProvider>();
+            using var host = new TestHost();
             var folder = Directory.CreateDirectory(Path.Combine(host.Folders.ComposerCommonApplicationData, "FB14ServicePack")).FullName;
             File.WriteAllLines(Path.Combine(folder, "PartitiontableRewrite_BCU_x2.lp"), new[] { "Name=BCU", "Version=1.0.0.0", "SoftwareSet=4;Recovery;default" });
             host.Ports.Ports.Add(new ComPort("COM5"));
@@ -38,7 +37,6 @@ namespace FirmwareManager.Tests.DriveRecovery
         public void AFailedUploadIsFoundAgainOnlyForTheSameDriveUntilCleared()
         {
             using var host = new TestHost();
-            host.Container.RegisterType<IFaultFixingFailureRegister, FaultFixingFailureRegister>(new ContainerControlledLifetimeManager());
 
             host.Resolve<IFaultFixingFailureRegister>().Failed(0, 1, "SN1");
             var register = host.Resolve<IFaultFixingFailureRegister>();

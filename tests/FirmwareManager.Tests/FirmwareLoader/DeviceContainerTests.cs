@@ -14,7 +14,7 @@ namespace FirmwareManager.Tests.FirmwareLoader
         [Fact]
         public void DriveContainerDescribesTheAttachedDriveAndPassesOnItsConnection()
         {
-            using var host = new TestHost().WithLoader();
+            using var host = new TestHost();
             host.Drive.DriveProperties = new DriveProperties { Kind = "ACS880", ControlBoardType = "ZCON-12", SystemSoftwareVersion = "AINFX 2.71.0.0", ChannelAddress = "COM3" };
             host.Drive.DeviceInfo[DevInfoCode.OS_PRODUCT_SERIAL_NUM] = "1234";
             host.Drive.DeviceInfo[(DevInfoCode)239] = "CP1";
@@ -38,7 +38,7 @@ namespace FirmwareManager.Tests.FirmwareLoader
         [Fact]
         public void SerialDeviceContainerDescribesTheDiscoveredDevice()
         {
-            using var host = new TestHost().WithLoader();
+            using var host = new TestHost();
             using var container = host.Resolve<ISerialDeviceContainer>();
             var changes = 0;
             container.DeviceChanged += (s, e) => changes++;

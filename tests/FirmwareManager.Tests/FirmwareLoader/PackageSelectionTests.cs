@@ -25,7 +25,7 @@ namespace FirmwareManager.Tests.FirmwareLoader
         [Fact]
         public void AnInvalidPackageIsRefused()
         {
-            using var host = new TestHost().WithLoader();
+            using var host = new TestHost();
             var selection = new Selection(host, Attach(host, "AINFX 2.71.0.0"));
             var path = Path.Combine(host.Folder, "empty.lp");
             File.WriteAllText(path, "Name=AINFX");
@@ -39,7 +39,7 @@ namespace FirmwareManager.Tests.FirmwareLoader
         [Fact]
         public void AnIncompatiblePackageIsAcceptedWithTheChosenSetAndCheckedAgainAfterAnAbort()
         {
-            using var host = new TestHost().WithLoader();
+            using var host = new TestHost();
             var device = Attach(host, "AINFX 2.71.0.0");
             var selection = new Selection(host, device);
             var path = host.WritePackage("BCXYZ", "1.0.0.0");
@@ -64,7 +64,7 @@ namespace FirmwareManager.Tests.FirmwareLoader
         [StoreFact]
         public void ACompatiblePackageNeedsNoAcknowledgementUnlessTheDriveIsCustomized()
         {
-            using var host = new TestHost().WithLoader();
+            using var host = new TestHost();
             using (var context = host.Resolve<ISwCompatibilityDbContextFactory>().Create())
             {
                 var board = new Equipment { Name = "ZCON-12", Revision = "C", EquipmentType = context.EquipmentTypes.Single(x => x.Name == "ControlBoard") };

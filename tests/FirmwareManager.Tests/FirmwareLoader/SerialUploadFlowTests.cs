@@ -38,7 +38,7 @@ namespace FirmwareManager.Tests.FirmwareLoader
         [Fact]
         public void UploadEndsSucceededFailedOrReconnectFailedAndOnlyAFailureCanBeReset()
         {
-            using var host = new TestHost().WithLoader();
+            using var host = new TestHost();
             string Run(SerialDeviceUploadingTrigger upload, SerialDeviceUploadingTrigger verification)
             {
                 var machine = host.Resolve<ISerialDeviceUploadingStateMachine>();

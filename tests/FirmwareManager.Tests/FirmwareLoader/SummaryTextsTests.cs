@@ -10,7 +10,7 @@ namespace FirmwareManager.Tests.FirmwareLoader
         [Fact]
         public void SummaryNamesTheOutcomeAndPointsToTheBackupWhereItHelps()
         {
-            using var host = new TestHost().WithLoader();
+            using var host = new TestHost();
             var texts = host.Resolve<ISummaryTextsProvider>();
             const string key = "FirmwareManager/FirmwareLoader/SummaryView/";
             string Sentences(UploadingProcessResult result) =>

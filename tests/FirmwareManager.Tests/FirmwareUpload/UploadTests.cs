@@ -23,7 +23,7 @@ namespace FirmwareManager.Tests.FirmwareUpload
         [Fact]
         public void DriveUploadLoadsTheChosenSetOnTheDrivesPortAndReconnects()
         {
-            using var host = new TestHost().WithLoader();
+            using var host = new TestHost();
             var input = Input(host);
             input.SelectedSoftwareSet = input.PackageInfo.SoftwareSets[1];
 
@@ -39,7 +39,7 @@ namespace FirmwareManager.Tests.FirmwareUpload
         [Fact]
         public void DriveUploadFailsForADisconnectedDriveAndForADeviceThatRefusesTheLoad()
         {
-            using var host = new TestHost().WithLoader();
+            using var host = new TestHost();
             var input = Input(host);
             var provider = host.Resolve<IDeterminateProgressViewModelProvider>();
             host.Drive.IsConnected = false;
@@ -57,7 +57,7 @@ namespace FirmwareManager.Tests.FirmwareUpload
         [Fact]
         public void SerialUploadLoadsNodeZeroOnThePortAndWarnsOfAnInvalidPort()
         {
-            using var host = new TestHost().WithLoader();
+            using var host = new TestHost();
             host.GlobalInfo.Program = ProgramType.Adm;
             var input = Input(host);
 

@@ -66,7 +66,7 @@ namespace FirmwareManager.Tests.Fso
             host.AddFso(moduleVersion);
             host.WritePackage(packageVersion);
             host.Drive.Values["Par.7.5"] = driveFirmware;
-            host.Settings()["FsoLowestSupportedDriveFirmwareVersion.Fso12"] = lowestSupported;
+            host.ConfigurationSettings["FsoLowestSupportedDriveFirmwareVersion.Fso12"] = lowestSupported;
             if (!dynMatches)
             {
                 host.Drive.Files[FsoFileNames.FSODYN] = new byte[] { 9 };
@@ -144,7 +144,7 @@ namespace FirmwareManager.Tests.Fso
             reader.Initialize(incomplete);
             Assert.False(reader.IsInitialized);
 
-            host.Settings()["FsoContentKey"] = "other-key";
+            host.ConfigurationSettings["FsoContentKey"] = "other-key";
             reader.Initialize(host.WritePackage(FsoTestHost.V1_1));
             Assert.False(reader.IsInitialized);
             Assert.Same(Stream.Null, reader.GetContent("flash.cmd"));

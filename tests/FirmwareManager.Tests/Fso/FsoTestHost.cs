@@ -29,36 +29,20 @@ namespace FirmwareManager.Tests.Fso
         public static readonly byte[] Fpga = { 3 };
         public static readonly byte[] Dyn = { 4, 4, 4, 4 };
 
-        /// <summary>Puts the module (version, FSO_DYN.dat, drive firmware 2.3) on the drive and registers FSO.</summary>
-        public static FsoServer AddFso(this TestHost host, uint moduleVersion, string partNumber = Fso12PartNumber)
+        /// <summary>Puts the module (version, FSO_DYN.dat, drive firmware 2.3) on the drive and sets the FSO settings.</summary>
+        public static Server AddFso(this TestHost host, uint moduleVersion, string partNumber = Fso12PartNumber)
         {
-            var server = new FsoServer();
-            server.Add(host.Drive);
             host.Drive.SafetyPassword = "fso-password";
             host.Drive.Values["Par.7.5"] = 0x02030000u;
             host.Drive.Files[FsoFileNames.FSOVERS] = Vers(partNumber, moduleVersion);
             host.Drive.Files[FsoFileNames.FSODYN] = Dyn;
-
-            var c = host.Container;
-            c.RegisterInstance<IServer>(server);
-            c.RegisterInstance<IConfigurationSettingsProvider>(new ConfigurationSettingsProvider
-            {
-                ["FsoContentKey"] = "content-key",
-                ["FsoSecretKey"] = "secret-key",
-                ["FsoPassword"] = "fso-password",
-                ["FsoLowestSupportedDriveFirmwareVersion.Fso12"] = "2.3"
-            });
-            c.RegisterInstance<IDriveFileSystem>(new DriveFileSystem(server));
-            c.RegisterType<ISafetyAuthorizer, SafetyAuthorizer>();
-            c.RegisterType<IStreamConverter, StreamConverter>();
-            c.RegisterType<IStreamProtection, StreamProtection>();
-            c.RegisterType<ICompressor, Compressor>();
-            c.AddNewExtension<FsoFirmwareLoaderBootstrapperExtension>();
-            c.RegisterInstance<IFsoFirmwareUploaderConstraints>(new ShortConstraints());
-            return server;
+            host.ConfigurationSettings["FsoContentKey"] = "content-key";
+            host.ConfigurationSettings["FsoSecretKey"] = "secret-key";
+            host.ConfigurationSettings["FsoPassword"] = "fso-password";
+            host.ConfigurationSettings["FsoLowestSupportedDriveFirmwareVersion.Fso12"] = "2.3";
+            host.Container.RegisterInstance<IFsoFirmwareUploaderConstraints>(new ShortConstraints());
+            return host.Server;
         }
-
-        public static ConfigurationSettingsProvider Settings(this TestHost host) => (ConfigurationSettingsProvider)host.Resolve<IConfigurationSettingsProvider>();
 
         /// <summary>Writes the FSO-12 package where the path provider looks for it.</summary>
         public static string WritePackage(this TestHost host, uint version, string flashScript = FlashScript)

@@ -49,7 +49,7 @@ namespace FirmwareManager.Tests.Fso
             using var host = new TestHost();
             host.AddFso(FsoTestHost.V1);
             var path = host.WritePackage(FsoTestHost.V1_1);
-            host.Settings()["FsoPassword"] = "not-the-fso-password";
+            host.ConfigurationSettings["FsoPassword"] = "not-the-fso-password";
 
             var progress = Upload(host, path);
 
