@@ -1,5 +1,7 @@
+using System.Data.Common;
 using System.Data.Entity;
 using System.Data.Entity.Core.Common;
+using System.Data.Entity.Infrastructure;
 using System.Data.SQLite;
 using System.Data.SQLite.EF6;
 
@@ -16,6 +18,14 @@ namespace FirmwareManager.SwCompatibility
             this.SetProviderFactory("System.Data.SQLite", SQLiteFactory.Instance);
             this.SetProviderFactory("System.Data.SQLite.EF6", SQLiteProviderFactory.Instance);
             this.SetProviderServices("System.Data.SQLite", (DbProviderServices)SQLiteProviderFactory.Instance.GetService(typeof(DbProviderServices)));
+            this.SetProviderFactoryResolver(new ProviderFactoryResolver());
+        }
+
+        /// <summary>The SQLite connection of the .NET Standard library does not name its factory.</summary>
+        private class ProviderFactoryResolver : IDbProviderFactoryResolver
+        {
+            public DbProviderFactory ResolveProviderFactory(DbConnection connection) =>
+                connection is SQLiteConnection ? SQLiteFactory.Instance : DbProviderFactories.GetFactory(connection);
         }
     }
 }

@@ -7,6 +7,7 @@ namespace FirmwareManager.SwCompatibility
     using Interfaces;
 
     /// <summary>SW Compatibility Db context.</summary>
+    [DbConfigurationType(typeof(SwCompatibilityDbConfiguration))]
     public class SwCompatibilityDbContext : DbContext
     {
         /// <summary>The database initializer.</summary>
