@@ -9,6 +9,8 @@ namespace FirmwareManager.SwCompatibility.Managers
     /// <summary>Opens the SQLite store named by the module's connection string.</summary>
     public class SwCompatibilityDbContextFactory : ISwCompatibilityDbContextFactory
     {
+        // Read once: the settings' first read is not safe from several threads under Mono.
+        private static readonly string ConnectionString = SwCompatibilitySettings.Default.SwCompatibilityConnectionString;
         private readonly IUnityContainer container;
         private readonly IDataDirectoryManager dataDirectoryManager;
         private readonly ICustomLogger logger;
@@ -27,7 +29,7 @@ namespace FirmwareManager.SwCompatibility.Managers
 
         public SwCompatibilityDbContext Create(IDatabaseInitializerFactory<SwCompatibilityDbContext> initializerFactory)
         {
-            var connection = new SQLiteConnection(this.dataDirectoryManager.Update(SwCompatibilitySettings.Default.SwCompatibilityConnectionString));
+            var connection = new SQLiteConnection(this.dataDirectoryManager.Update(ConnectionString));
             return new SwCompatibilityDbContext(initializerFactory, this.logger, connection, true);
         }
     }
