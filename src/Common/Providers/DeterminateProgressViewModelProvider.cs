@@ -42,6 +42,19 @@ namespace FirmwareManager.Common.Providers
 
     public IDeterminateProgressViewModel GetBackupProgressViewModel(IUiDrive drive, IBackupFileNameProvider backupParameterFileNameProvider, uint estimatedTimeInMinutes)
     {
+      return GetBackupProgressViewModel("BackupWorkHandler", drive, backupParameterFileNameProvider, estimatedTimeInMinutes);
+    }
+
+    public IDeterminateProgressViewModel GetSafetyBackupProgressViewModel(IUiDrive drive, IBackupFileNameProvider backupFileName, uint estimatedTimeInMinutes)
+    {
+      return GetBackupProgressViewModel("SafetyBackupWorkHandler", drive, backupFileName, estimatedTimeInMinutes);
+    }
+
+    /// <summary>
+    /// The parameter backup and the safety backup differ only in the handler's name.
+    /// </summary>
+    private IDeterminateProgressViewModel GetBackupProgressViewModel(string workHandlerName, IUiDrive drive, IBackupFileNameProvider backupParameterFileNameProvider, uint estimatedTimeInMinutes)
+    {
       // Missing inputs give null instead of an exception, so callers must check the result.
       if (drive == null)
       {
@@ -55,7 +68,7 @@ namespace FirmwareManager.Common.Providers
 
       // Override names must match the constructor parameter names of the handler registered under
       // this name. If a parameter is renamed, it no longer receives this value.
-      IWorkHandler backupWorkHandler = unityContainer.Resolve<IWorkHandler>("BackupWorkHandler",
+      IWorkHandler backupWorkHandler = unityContainer.Resolve<IWorkHandler>(workHandlerName,
                 new ParameterOverride("drive", drive),
                 new ParameterOverride("backupParameterFileName", backupParameterFileNameProvider));
 
@@ -150,35 +163,6 @@ namespace FirmwareManager.Common.Providers
     public IDeterminateProgressViewModel GetFsoVerificationProgressViewModel(IUiDrive drive, IFsoPackageReader fsoPackageReader, IFsoWorkHandlerContext fsoWorkHandlerContext, string progressNameXPath, uint estimatedTimeInMinutes)
     {
       return GetFsoProgressViewModel("FsoVerifierWorkHandler", drive, fsoPackageReader, fsoWorkHandlerContext, progressNameXPath, estimatedTimeInMinutes);
-    }
-
-    public IDeterminateProgressViewModel GetSafetyBackupProgressViewModel(IUiDrive drive, IBackupFileNameProvider backupFileName, uint estimatedTimeInMinutes)
-    {
-      if (drive == null)
-      {
-        return null;
-      }
-
-      if (backupFileName == null)
-      {
-        return null;
-      }
-
-      IWorkHandler safetyBackupWorkHandler = unityContainer.Resolve<IWorkHandler>("SafetyBackupWorkHandler",
-                new ParameterOverride("drive", drive),
-                new ParameterOverride("backupParameterFileName", backupFileName));
-
-      return new DeterminateProgressViewModel(
-        unityContainer.Resolve<ILocalizationProvider>(),
-        safetyBackupWorkHandler,
-        unityContainer.Resolve<ISystemStateManager>(),
-        unityContainer.Resolve<IDispatcherProxy>(),
-        backupGridHeader,
-        preventSystemSleep,
-        showCancelButton,
-        unityContainer.Resolve<IEventAggregator>(),
-        showProgressText,
-        estimatedTimeInMinutes);
     }
 
     public IDeterminateProgressViewModel GetRestoreBackupProgressViewModel(IUiDrive drive, string pathToBackupFile, uint estimatedTimeInMinutes)
