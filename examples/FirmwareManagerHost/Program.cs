@@ -5,12 +5,16 @@ using System.IO;
 using System.IO.Abstractions;
 using System.Linq;
 using System.Windows;
+using Core.CustomWizard.Interfaces;
+using Core.CustomWizard.Models;
+using Core.Fb14Reporting.Interfaces;
 using Core.Interfaces;
 using Core.Lib.BaseClass;
 using Core.Lib.Interface;
 using Core.Lib.Localization;
 using Core.Lib.SerialPorts;
 using Core.Modules.DriveNavigation;
+using Core.Modules.DrivesInstalledBase.Interfaces;
 using Core.Properties;
 using FirmwareManager;
 using Microsoft.Practices.Prism.PubSubEvents;
@@ -65,7 +69,22 @@ namespace FirmwareManagerHost
             c.RegisterInstance<ISerialPortProvider>(ports);
             c.RegisterInstance<IDriveNavigationManager>(new DriveNavigationManager(server));
             c.RegisterInstance<IApplicationFoldersProvider>(new ApplicationFoldersProvider { ComposerDocuments = Path.Combine(folder, "Documents"), ComposerCommonApplicationData = Path.Combine(folder, "Data") });
-            c.RegisterInstance<ICoreSettings>(new CoreSettings());
+            var coreSettings = new CoreSettings { FirmwareUpdateTemplateFileName = "FirmwareUpdate.xml" };
+            c.RegisterInstance<ICoreSettings>(coreSettings);
+            // The service-report service: reachable by connection, its report receivers not, so reports are saved offline.
+            var templates = new WizardConfigurationReader();
+            templates.Configurations.Add(new WizardConfiguration
+            {
+                FileName = coreSettings.FirmwareUpdateTemplateFileName,
+                Language = c.Resolve<ILocalizationProvider>().Language,
+                Components = { new WizardComponentConfiguration { ControlType = WizardControlTypes.ComboBox, Caption = "Service event" } }
+            });
+            c.RegisterInstance<IWizardConfigurationReader>(templates);
+            c.RegisterInstance<IInternetConnectionValidator>(new InternetConnectionValidator { Connected = true });
+            c.RegisterInstance<IDibDriveStructureProvider>(new DibDriveStructureProvider());
+            c.RegisterInstance<IServiceEventDibSender>(new ServiceEventDibSender());
+            c.RegisterInstance<IFirmwareUpdateSender>(new FirmwareUpdateSender());
+            c.RegisterInstance<IOfflineReportsProvider>(new OfflineReportsProvider());
             c.RegisterInstance<IConfigurationSettingsProvider>(settings);
             c.RegisterInstance<IMenuBar>(menuBar);
             c.RegisterType<IWindowActivator, WindowActivator>(new ContainerControlledLifetimeManager());

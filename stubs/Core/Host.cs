@@ -1,5 +1,5 @@
 // Stand-ins for the host application's select-item window, FB14 drive service and service-report services (Core),
-// as the example host uses them. The report services are remote and unreachable here: nothing is sent.
+// as the example host uses them. The report services are remote: here they answer what their user sets.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -47,26 +47,28 @@ namespace Core.Services
 
 namespace Core.CustomWizard.Interfaces
 {
-    /// <summary>The service-report wizard: it shows nothing here and closes unconfirmed.</summary>
+    /// <summary>
+    /// The service-report wizard: a plain dialog with a field per component of the template, the Finish and help
+    /// (print) buttons and Cancel. Help raises HelpPressed; Finish and Cancel close it and raise Closed.
+    /// </summary>
     public class CustomWizardWindowProvider : ICustomWizardWindowProvider
     {
+        private readonly List<object> dataSources = new List<object>();
         private WizardConfiguration configuration;
+        private Window window;
 
         public event EventHandler Closed;
 
-        public event EventHandler HelpPressed
-        {
-            add { }
-            remove { }
-        }
+        public event EventHandler HelpPressed;
 
         public object ContextData { get; set; }
 
-        public bool DialogResult => false;
+        public bool DialogResult { get; private set; }
 
-        public object ValueProvider => null;
+        /// <summary>The registered data sources, which give the wizard its values.</summary>
+        public object ValueProvider => this.dataSources;
 
-        public bool IsShownOnceVisible => false;
+        public bool IsShownOnceVisible => this.window?.IsVisible == true;
 
         public bool HelpButtonVisible { get; set; }
 
@@ -76,16 +78,41 @@ namespace Core.CustomWizard.Interfaces
 
         public string FinishButtonText { get; set; }
 
-        public void Register(object dataSourceProvider)
-        {
-        }
+        public void Register(object dataSourceProvider) => this.dataSources.Add(dataSourceProvider);
 
         public WizardConfiguration GetUpdatedConfiguration() => this.configuration;
 
         public void ShowOnce(WizardConfiguration configuration, Window owner)
         {
             this.configuration = configuration;
-            this.Closed?.Invoke(this, EventArgs.Empty);
+            this.DialogResult = false;
+            var panel = new StackPanel { Margin = new Thickness(12) };
+            foreach (var component in configuration.Components)
+            {
+                var box = new TextBox { Text = component.Value };
+                box.TextChanged += (s, e) => component.Value = box.Text;
+                panel.Children.Add(new Label { Content = component.Caption });
+                panel.Children.Add(box);
+            }
+
+            var finish = new Button { Content = this.FinishButtonText, IsDefault = true };
+            var help = new Button { Content = this.HelpButtonText, IsEnabled = this.HelpButtonEnabled, Visibility = this.HelpButtonVisible ? Visibility.Visible : Visibility.Collapsed };
+            var cancel = new Button { Content = "Cancel", IsCancel = true };
+            var buttons = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right, Margin = new Thickness(0, 12, 0, 0) };
+            buttons.Children.Add(help);
+            buttons.Children.Add(finish);
+            buttons.Children.Add(cancel);
+            panel.Children.Add(buttons);
+            this.window = new Window { Title = configuration.FileName, Content = panel, Owner = owner, SizeToContent = SizeToContent.WidthAndHeight };
+            help.Click += (s, e) => this.HelpPressed?.Invoke(this, EventArgs.Empty);
+            finish.Click += (s, e) =>
+            {
+                this.DialogResult = true;
+                this.window.Close();
+            };
+            cancel.Click += (s, e) => this.window.Close();
+            this.window.Closed += (s, e) => this.Closed?.Invoke(this, EventArgs.Empty);
+            this.window.Show();
         }
 
         public void Dispose()
@@ -104,10 +131,12 @@ namespace Core.CustomWizard.Interfaces
         }
     }
 
-    /// <summary>The report templates of the remote service: none reach here.</summary>
+    /// <summary>The report templates of the remote service: those its user puts here.</summary>
     public class WizardConfigurationReader : IWizardConfigurationReader
     {
-        public Task<Result<List<WizardConfiguration>>> GetConfigurations(bool includeHidden) => Task.FromResult(Result.Ok(new List<WizardConfiguration>()));
+        public List<WizardConfiguration> Configurations { get; } = new List<WizardConfiguration>();
+
+        public Task<Result<List<WizardConfiguration>>> GetConfigurations(bool includeHidden) => Task.FromResult(Result.Ok(this.Configurations.ToList()));
 
         public void Dispose()
         {
@@ -134,40 +163,46 @@ namespace Core.Modules.DrivesInstalledBase.Interfaces
 {
     public class DIBDriveDataSourceProvider : IDIBDriveDataSourceProvider
     {
-        public DIBDriveStructure Structure { get; private set; }
-
-        public bool Initialize(DIBDriveStructure structure)
-        {
-            this.Structure = structure;
-            return !DIBDriveStructure.IsNullOrEmpty(structure);
-        }
+        public bool Initialize(DIBDriveStructure structure) => !DIBDriveStructure.IsNullOrEmpty(structure);
 
         public void Dispose()
         {
         }
     }
 
-    /// <summary>The remote service knows no drive here.</summary>
+    /// <summary>The drive structures the remote service knows, by serial number: those its user puts here.</summary>
     public class DibDriveStructureProvider : IDibDriveStructureProvider
     {
-        public Task<DIBDriveStructure> GetDriveStructureAsync(string serialNumber) => Task.FromResult<DIBDriveStructure>(null);
+        public Dictionary<string, DIBDriveStructure> Structures { get; } = new Dictionary<string, DIBDriveStructure>();
+
+        public Task<DIBDriveStructure> GetDriveStructureAsync(string serialNumber) =>
+            Task.FromResult(this.Structures.TryGetValue(serialNumber, out var structure) ? structure : null);
     }
 
-    /// <summary>Sending to the remote service fails here, so reports are saved offline.</summary>
+    /// <summary>The remote service's report receiver: keeps what it is sent, and takes it while Reachable.</summary>
     public class ServiceEventDibSender : IServiceEventDibSender
     {
-        public Task<bool> Send(object valueProvider, DibSenderInputArgs args) => Task.FromResult(false);
+        public bool Reachable { get; set; }
+
+        public List<DibSenderInputArgs> Sent { get; } = new List<DibSenderInputArgs>();
+
+        public Task<bool> Send(object valueProvider, DibSenderInputArgs args)
+        {
+            this.Sent.Add(args);
+            return Task.FromResult(this.Reachable);
+        }
 
         public void Dispose()
         {
         }
     }
 
+    /// <summary>Printing needs a printer: the request is taken and nothing is printed here.</summary>
     public class DibPrintRequester : IDibPrintRequester
     {
-        public int Requests { get; private set; }
-
-        public void SendPrintRequest(WizardConfiguration configuration, DIBDriveStructure structure, object valueProvider) => this.Requests++;
+        public void SendPrintRequest(WizardConfiguration configuration, DIBDriveStructure structure, object valueProvider)
+        {
+        }
     }
 
     public class OfflineReportsProvider : IOfflineReportsProvider
@@ -177,9 +212,12 @@ namespace Core.Modules.DrivesInstalledBase.Interfaces
         public void Save(OfflineReport report) => this.Reports.Add(report);
     }
 
+    /// <summary>Answers what its user sets.</summary>
     public class InternetConnectionValidator : IInternetConnectionValidator
     {
-        public bool IsConnected() => false;
+        public bool Connected { get; set; }
+
+        public bool IsConnected() => this.Connected;
     }
 }
 
@@ -201,9 +239,18 @@ namespace Core.Fb14Reporting.Interfaces
             };
     }
 
+    /// <summary>The remote service's firmware-update report receiver: keeps what it is sent, and takes it while Reachable.</summary>
     public class FirmwareUpdateSender : IFirmwareUpdateSender
     {
-        public Task<bool> Send(FirmwareUpdateReport report) => Task.FromResult(false);
+        public bool Reachable { get; set; }
+
+        public List<FirmwareUpdateReport> Sent { get; } = new List<FirmwareUpdateReport>();
+
+        public Task<bool> Send(FirmwareUpdateReport report)
+        {
+            this.Sent.Add(report);
+            return Task.FromResult(this.Reachable);
+        }
     }
 
     /// <summary>The firmware-update report template of the remote service: an empty one here.</summary>
