@@ -1,4 +1,5 @@
-// The example host's main window: the connected drives and a menu with the entries the module added.
+// The example host's main window: the connected drives and a menu with the entries the module added
+// and the user's refresh of the drives.
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -11,12 +12,15 @@ namespace FirmwareManagerHost
     {
         private readonly Menu menu = new Menu();
 
-        public MainWindow(IDriveService driveService)
+        public MainWindow(DriveService driveService)
         {
             this.Title = "FirmwareManager host";
             this.Width = 640;
             this.Height = 360;
             var drives = driveService.GetAllConnectedDrives().Select(x => $"{x.Name} ({x.DriveProperties.ChannelAddress})");
+            var refresh = new MenuItem { Header = "Refresh drives" };
+            refresh.Click += (s, e) => driveService.RefreshAllDrives(true);
+            this.menu.Items.Add(new MenuItem { Header = "Drives", Items = { refresh } });
             var panel = new DockPanel();
             DockPanel.SetDock(this.menu, Dock.Top);
             panel.Children.Add(this.menu);

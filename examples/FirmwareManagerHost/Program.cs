@@ -33,7 +33,7 @@ namespace FirmwareManagerHost
             var drive = server.Add(new Drive { Name = "Drive 1", Channel = 0, DriveNode = 1 });
             drive.DriveProperties.ChannelAddress = "COM3";
             drive.DriveProperties.Kind = "DEMO";
-            drive.DriveProperties.ControlBoardType = "ZCON-12";
+            drive.DriveProperties.ControlBoardType = "ZCU-12";
             drive.DriveProperties.SystemSoftwareVersion = "DEMOFW 1.0.0.0";
             drive.DeviceInfo[DevInfoCode.SerialNumber] = "0001";
             var ports = new SerialPortProvider();

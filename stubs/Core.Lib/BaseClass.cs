@@ -23,8 +23,7 @@ namespace Core.Lib.BaseClass
 
     public enum DataSourceType
     {
-        File,
-        Online
+        File
     }
 
     public class FaultLogMessage

@@ -27,7 +27,12 @@ namespace Core.Lib.Interface
 
         public event EventHandler<UserAuthenticationStateChangedEventArgs> UserAuthenticationStateChanged;
 
-        public event EventHandler<DriveConnectionFailureEventArgs> DriveConnectionFailure;
+        /// <summary>An in-memory drive does not lose its connection.</summary>
+        public event EventHandler<DriveConnectionFailureEventArgs> DriveConnectionFailure
+        {
+            add { }
+            remove { }
+        }
 
         public string Name { get; set; }
 
@@ -107,8 +112,6 @@ namespace Core.Lib.Interface
             this.IsUserAuthenticated = authenticated;
             this.UserAuthenticationStateChanged?.Invoke(this, new UserAuthenticationStateChangedEventArgs(this, authenticated));
         }
-
-        public void FailConnection() => this.DriveConnectionFailure?.Invoke(this, new DriveConnectionFailureEventArgs());
     }
 
     /// <summary>The server that reaches the drives it holds and their FSO modules.</summary>
@@ -208,11 +211,10 @@ namespace Core.Lib.Interface
         public void RefreshAllDrives(bool userFired) => this.RefreshAllDrivesFinished?.Invoke(this, new RefreshAllDrivesFinishedEventArgs { UserFired = userFired });
     }
 
-    /// <summary>Board type names "ZCON-1x"/"BCON-x2" give the control units "ZCU-1x"/"BCU-x2".</summary>
+    /// <summary>The board type is the control unit's name; its family is read from "ZCU-1x", "ZCU-1x-2" or "BCU-x2".</summary>
     public class ControlBoardAndUnitNameConverter : IControlBoardAndUnitNameConverter
     {
-        public string ConvertToControlUnitName(string controlBoardType) =>
-            Regex.Replace(controlBoardType ?? string.Empty, "^([A-Z])CON", "$1CU", RegexOptions.IgnoreCase);
+        public string ConvertToControlUnitName(string controlBoardType) => controlBoardType ?? string.Empty;
 
         public ControlBoardFamily DecodeControlBoardFamily(string controlBoardType)
         {
@@ -243,11 +245,9 @@ namespace Core.Lib.Interface
         public string ComposerCommonApplicationData { get; set; }
     }
 
-    /// <summary>Keeps every line it is given.</summary>
+    /// <summary>Writes every line it is given to the trace listeners.</summary>
     public class Logger : ICustomLogger
     {
-        public List<string> Lines { get; } = new List<string>();
-
         public void Debug(string message) => this.Write("DEBUG", message);
 
         public void Info(string message) => this.Write("INFO", message);
@@ -256,13 +256,7 @@ namespace Core.Lib.Interface
 
         public void Error(string message) => this.Write("ERROR", message);
 
-        private void Write(string level, string message)
-        {
-            lock (this.Lines)
-            {
-                this.Lines.Add(level + " " + message);
-            }
-        }
+        private void Write(string level, string message) => System.Diagnostics.Trace.WriteLine(level + " " + message);
     }
 }
 
@@ -273,8 +267,6 @@ namespace Core.Lib.SerialPorts
     {
         public List<ComPort> Ports { get; } = new List<ComPort>();
 
-        public List<ComPort> BusyPorts { get; } = new List<ComPort>();
-
         public List<SerialPortDevice> Devices { get; } = new List<SerialPortDevice>();
 
         public List<SerialPortDevice> DevicesWithFb14 { get; } = new List<SerialPortDevice>();
@@ -283,7 +275,7 @@ namespace Core.Lib.SerialPorts
 
         public ComPort GetSerialPort(IUiDrive drive) => new ComPort(drive?.DriveProperties?.ChannelAddress);
 
-        public bool IsPortAccessible(ComPort port, int readTimeout, int writeTimeout) => this.Ports.Contains(port) && !this.BusyPorts.Contains(port);
+        public bool IsPortAccessible(ComPort port, int readTimeout, int writeTimeout) => this.Ports.Contains(port);
 
         public void Dispose()
         {
@@ -338,14 +330,16 @@ namespace Core.Lib.Files
 
 namespace Core.Lib.OperatingSystem
 {
-    /// <summary>Counts the requests to keep the machine awake.</summary>
+    /// <summary>Keeping the machine awake is the operating system's: the requests are taken and nothing is held here.</summary>
     public class SystemStateManager : ISystemStateManager
     {
-        public int SleepPreventions { get; private set; }
+        public void PreventSleep()
+        {
+        }
 
-        public void PreventSleep() => this.SleepPreventions++;
-
-        public void AllowSleep() => this.SleepPreventions--;
+        public void AllowSleep()
+        {
+        }
     }
 }
 

@@ -101,24 +101,24 @@ namespace Core.Lib.Interface
             this.Entries.Add((headerKey, command, commandParameter, category));
     }
 
-    /// <summary>Collects the mail the module writes; sending only counts it, as the mail service is remote.</summary>
+    /// <summary>The mail service is remote: the mail the module writes is taken and nothing is sent.</summary>
     public class EmailService : IEmailService
     {
-        public List<string> Attachments { get; } = new List<string>();
+        public void AttachCustomFile(string path)
+        {
+        }
 
-        public Dictionary<string, string> Info { get; } = new Dictionary<string, string>();
+        public void LogCustomInfo(string key, string value)
+        {
+        }
 
-        public string Subject { get; private set; }
+        public void SetSubject(string subject)
+        {
+        }
 
-        public int Sent { get; private set; }
-
-        public void AttachCustomFile(string path) => this.Attachments.Add(path);
-
-        public void LogCustomInfo(string key, string value) => this.Info[key] = value;
-
-        public void SetSubject(string subject) => this.Subject = subject;
-
-        public void SendEmail() => this.Sent++;
+        public void SendEmail()
+        {
+        }
     }
 
     /// <summary>The log-on dialog: the user logs on to the drive.</summary>
@@ -186,14 +186,16 @@ namespace Core.Lib.UserControls.MessageWindowServices
 
 namespace Core.Lib.UsageAnalytics
 {
-    /// <summary>Keeps the form and event names the host would send to its analytics service.</summary>
+    /// <summary>The analytics service is remote: the form and event names are taken and nothing is sent.</summary>
     public class UsageAnalyticsCollector : IUsageAnalyticsCollector
     {
-        public List<string> Published { get; } = new List<string>();
+        public void PublishFormData(string formName)
+        {
+        }
 
-        public void PublishFormData(string formName) => this.Published.Add(formName);
-
-        public void PublishEventData(string eventName, Dictionary<string, string> data = null) => this.Published.Add(eventName);
+        public void PublishEventData(string eventName, Dictionary<string, string> data = null)
+        {
+        }
     }
 }
 

@@ -15,7 +15,6 @@ namespace Core.Lib.Interface
     {
         None,
         Parameter,
-        Configuration,
         Updater,
         Adm
     }
@@ -239,9 +238,7 @@ namespace Core.Lib.Interface
 
     public enum MenubarCategory
     {
-        File,
-        Tools,
-        Help
+        Tools
     }
 
     public interface IMenuBar

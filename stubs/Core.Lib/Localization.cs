@@ -10,20 +10,19 @@ namespace Core.Lib.Localization
 {
     public class LocalizationProvider : ILocalizationProvider
     {
-        public event EventHandler<LanguageChangedEventArgs> LanguageChanging;
+        /// <summary>The language is fixed here.</summary>
+        public event EventHandler<LanguageChangedEventArgs> LanguageChanging
+        {
+            add { }
+            remove { }
+        }
 
-        public string Language { get; private set; } = "en";
+        public string Language { get; } = "en";
 
         public string GetTranslation(string key) => key;
 
         public void Initialize(IEventAggregator eventAggregator, object view)
         {
-        }
-
-        public void ChangeLanguage(string language)
-        {
-            this.LanguageChanging?.Invoke(this, new LanguageChangedEventArgs(language));
-            this.Language = language;
         }
     }
 

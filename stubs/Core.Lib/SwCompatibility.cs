@@ -4,7 +4,7 @@ using System.Text.RegularExpressions;
 
 namespace Core.Lib.SwCompatibility.Interfaces
 {
-    /// <summary>Reads "TYPE version" texts such as "AINFX 2.71.0.0" (the version may start with "v").</summary>
+    /// <summary>Reads "TYPE version" texts such as "FWA 2.71.0.0" (the version may start with "v").</summary>
     public class SwVersionParser : ISwVersionParser
     {
         private static readonly Regex Pattern = new Regex(@"^\s*(?<type>\S+)\s+v?(?<version>\d+(\.\d+){1,3})\s*$", RegexOptions.IgnoreCase);

@@ -52,11 +52,8 @@ namespace Core.Lib.ViewModel.Events
     {
         public DriveViewModelCloseRequestedEventArgs(Type viewModelType, IDrive drive)
         {
-            this.ViewModelType = viewModelType;
             this.Drive = drive;
         }
-
-        public Type ViewModelType { get; }
 
         public IDrive Drive { get; }
     }

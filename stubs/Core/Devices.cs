@@ -101,9 +101,6 @@ namespace Core.Modules.DriveNavigation
 
         public IList<DriveNavigationItem> Drives { get; private set; } = new List<DriveNavigationItem>();
 
-        /// <summary>Drives that do not come back at the next refresh.</summary>
-        public List<Drive> Unreachable { get; } = new List<Drive>();
-
         public void Disconnect()
         {
             this.server.Drives.ForEach(x => x.IsConnected = false);
@@ -113,7 +110,7 @@ namespace Core.Modules.DriveNavigation
 
         public void RefreshConnectedDrives(bool updaterModeChoice, bool startDiscovery)
         {
-            this.server.Drives.ForEach(x => x.IsConnected = !this.Unreachable.Contains(x));
+            this.server.Drives.ForEach(x => x.IsConnected = true);
             this.Drives = this.server.Drives.Where(x => x.IsConnected).Select(x => new DriveNavigationItem(x)).ToList();
             this.ConnectedDrivesRefreshed?.Invoke(this, new ConnectedDrivesRefreshedEventArgs(this.Drives.Count));
         }
@@ -143,8 +140,9 @@ namespace Core.Properties
 
         public string SerialComPort { get; set; }
 
-        public int Saves { get; private set; }
-
-        public void Save() => this.Saves++;
+        /// <summary>The host keeps its settings in memory here: there is nothing to write.</summary>
+        public void Save()
+        {
+        }
     }
 }

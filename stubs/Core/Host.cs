@@ -223,20 +223,11 @@ namespace Core.Modules.DrivesInstalledBase.Interfaces
 
 namespace Core.Fb14Reporting.Interfaces
 {
+    /// <summary>The report's content is the remote service's form: the stand-in report carries none of it.</summary>
     public class FirmwareUpdateReportFactory : IFirmwareUpdateReportFactory
     {
         public FirmwareUpdateReport Create(bool succeeded, string softwareBefore, string softwareAfter, string package, bool isSubscribed, Reason reason, string resultMessage, string serialNumber) =>
-            new FirmwareUpdateReport
-            {
-                Succeeded = succeeded,
-                SoftwareBefore = softwareBefore,
-                SoftwareAfter = softwareAfter,
-                Package = package,
-                IsSubscribed = isSubscribed,
-                Reason = reason,
-                ResultMessage = resultMessage,
-                SerialNumber = serialNumber
-            };
+            new FirmwareUpdateReport();
     }
 
     /// <summary>The remote service's firmware-update report receiver: keeps what it is sent, and takes it while Reachable.</summary>

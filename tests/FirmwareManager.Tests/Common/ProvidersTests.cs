@@ -87,14 +87,14 @@ namespace FirmwareManager.Tests.Common
             using var host = new TestHost();
             var folder = Directory.CreateDirectory(Path.Combine(host.Folders.ComposerCommonApplicationData, "FB14ServicePack")).FullName;
             File.WriteAllLines(Path.Combine(folder, "BCU_x2_SP.LP"), new[] { "Name=BCU SP", "Version=1.2.0.0", "SoftwareSet=3;Service pack;default" });
-            host.Drive.DriveProperties.ControlBoardType = "BCON-12";
+            host.Drive.DriveProperties.ControlBoardType = "BCU-12";
 
             var provider = host.Resolve<IFb14SupportPackageProvider>();
             var package = provider.GetFirmware(host.Drive);
 
             Assert.Equal(Path.Combine(folder, "BCU_x2_SP.LP"), package.Path);
             Assert.Equal(3, package.SelectedSoftwareSet.Number);
-            host.Drive.DriveProperties.ControlBoardType = "ZCON-12";
+            host.Drive.DriveProperties.ControlBoardType = "ZCU-12";
             Assert.Same(FirmwareManager.Common.Models.FirmwareUploadInput.Empty, provider.GetFirmware(host.Drive));
         }
 

@@ -21,14 +21,14 @@ namespace FirmwareManager.Tests.DriveRecovery
             host.Ports.Ports.Add(new ComPort("COM5"));
             var provider = host.Resolve<IDriveRecoveryProcedureViewModelProvider>();
 
-            var recovery = provider.GetDriveRecoveryProgressViewModel(new SerialPortDevice { Port = new ComPort("COM5"), ControlBoardType = "BCON-12" });
+            var recovery = provider.GetDriveRecoveryProgressViewModel(new SerialPortDevice { Port = new ComPort("COM5"), ControlBoardType = "BCU-12" });
 
             Assert.Equal(ProgressState.Success, TestHost.Run(recovery));
             var loaded = Assert.Single(host.Uploads.Loaded);
             Assert.Equal(("COM5", 4), (loaded.Port.Name, loaded.SoftwareSetNumber));
             Assert.True(File.Exists(((FirmwareUploadResult)recovery.HandlerResultValue).LogFilePath));
 
-            var noPackage = provider.GetDriveRecoveryProgressViewModel(new SerialPortDevice { Port = new ComPort("COM5"), ControlBoardType = "ZCON-12" });
+            var noPackage = provider.GetDriveRecoveryProgressViewModel(new SerialPortDevice { Port = new ComPort("COM5"), ControlBoardType = "ZCU-12" });
             Assert.Equal(ProgressState.Failed, TestHost.Run(noPackage));
             Assert.Single(host.Uploads.Loaded);
         }

@@ -15,7 +15,7 @@ namespace FirmwareManager.Tests.FirmwareLoader
         public void DriveContainerDescribesTheAttachedDriveAndPassesOnItsConnection()
         {
             using var host = new TestHost();
-            host.Drive.DriveProperties = new DriveProperties { Kind = "ACS880", ControlBoardType = "ZCON-12", SystemSoftwareVersion = "AINFX 2.71.0.0", ChannelAddress = "COM3" };
+            host.Drive.DriveProperties = new DriveProperties { Kind = "DEMO", ControlBoardType = "ZCU-12", SystemSoftwareVersion = "FWA 2.71.0.0", ChannelAddress = "COM3" };
             host.Drive.DeviceInfo[DevInfoCode.OS_PRODUCT_SERIAL_NUM] = "1234";
             host.Drive.DeviceInfo[(DevInfoCode)239] = "CP1";
             using var container = host.Resolve<IDriveContainer>();
@@ -26,7 +26,7 @@ namespace FirmwareManager.Tests.FirmwareLoader
 
             container.AttachToDrive(0, 1);
 
-            Assert.Equal(("Drive1", 1, "ACS880", "1234", "CP1", "COM3"), (container.Name, container.DriveNode, container.Kind, container.SerialNumber, container.CustomizationPackVersion, container.ConnectionPort.Name));
+            Assert.Equal(("Drive1", 1, "DEMO", "1234", "CP1", "COM3"), (container.Name, container.DriveNode, container.Kind, container.SerialNumber, container.CustomizationPackVersion, container.ConnectionPort.Name));
             Assert.Equal(1, changes);
             host.Drive.IsConnected = false;
             Assert.False(container.IsConnected);

@@ -26,9 +26,9 @@ namespace FirmwareManager.Tests.FirmwareLoader
         public void AnInvalidPackageIsRefused()
         {
             using var host = new TestHost();
-            var selection = new Selection(host, Attach(host, "AINFX 2.71.0.0"));
+            var selection = new Selection(host, Attach(host, "FWA 2.71.0.0"));
             var path = Path.Combine(host.Folder, "empty.lp");
-            File.WriteAllText(path, "Name=AINFX");
+            File.WriteAllText(path, "Name=FWA");
 
             selection.Select(path);
 
@@ -40,7 +40,7 @@ namespace FirmwareManager.Tests.FirmwareLoader
         public void AnIncompatiblePackageIsAcceptedWithTheChosenSetAndCheckedAgainAfterAnAbort()
         {
             using var host = new TestHost();
-            var device = Attach(host, "AINFX 2.71.0.0");
+            var device = Attach(host, "FWA 2.71.0.0");
             var selection = new Selection(host, device);
             var path = host.WritePackage("BCXYZ", "1.0.0.0");
 
@@ -67,16 +67,16 @@ namespace FirmwareManager.Tests.FirmwareLoader
             using var host = new TestHost();
             using (var context = host.Resolve<ISwCompatibilityDbContextFactory>().Create())
             {
-                var board = new Equipment { Name = "ZCON-12", Revision = "C", EquipmentType = context.EquipmentTypes.Single(x => x.Name == "ControlBoard") };
-                context.Compatibilities.Add(new Compatibility { DriveType = new DriveType { Name = "ACS880" }, Equipment = board, Firmware = new Firmware { Type = "AINFX", Version = "3.1.0.0", ReleaseDate = new DateTime(2020, 1, 1) } });
+                var board = new Equipment { Name = "ZCU-12", Revision = "C", EquipmentType = context.EquipmentTypes.Single(x => x.Name == "ControlBoard") };
+                context.Compatibilities.Add(new Compatibility { DriveType = new DriveType { Name = "DEMO" }, Equipment = board, Firmware = new Firmware { Type = "FWA", Version = "3.1.0.0", ReleaseDate = new DateTime(2020, 1, 1) } });
                 context.SaveChanges();
             }
 
-            host.Drive.DriveProperties = new DriveProperties { Kind = "ACS880", ControlBoardType = "ZCON-12", ControlBoardVersion = "C", SystemSoftwareVersion = "AINFX 2.71.0.0", ChannelAddress = "COM3" };
+            host.Drive.DriveProperties = new DriveProperties { Kind = "DEMO", ControlBoardType = "ZCU-12", ControlBoardVersion = "C", SystemSoftwareVersion = "FWA 2.71.0.0", ChannelAddress = "COM3" };
             var drive = host.Resolve<IDriveContainer>();
             drive.AttachToDrive(0, 1);
             var selection = new Selection(host, drive);
-            var path = host.WritePackage("AINFX", "3.1.0.0");
+            var path = host.WritePackage("FWA", "3.1.0.0");
 
             selection.Select(path);
             Assert.Equal(Checked + "CompatibilityAcknowledgementNotNeeded/Compatible", selection.TakeChanges());
@@ -90,7 +90,7 @@ namespace FirmwareManager.Tests.FirmwareLoader
         private static ISerialDeviceContainer Attach(TestHost host, string systemSoftware)
         {
             var container = host.Resolve<ISerialDeviceContainer>();
-            container.AttachToDevice(new SerialPortDevice { Port = new ComPort("COM3"), DeviceType = "ACS880", ControlBoardType = "ZCON-12", SystemSoftware = systemSoftware });
+            container.AttachToDevice(new SerialPortDevice { Port = new ComPort("COM3"), DeviceType = "DEMO", ControlBoardType = "ZCU-12", SystemSoftware = systemSoftware });
             return container;
         }
 

@@ -16,7 +16,7 @@ namespace FirmwareManager.Tests.FirmwareUpload
     {
         private static FirmwareUploadInput Input(TestHost host)
         {
-            var path = host.WritePackage("AINFX", "3.1.0.0");
+            var path = host.WritePackage("FWA", "3.1.0.0");
             return new FirmwareUploadInput(new LpPackageReader().ReadPackageInfo(path), path);
         }
 

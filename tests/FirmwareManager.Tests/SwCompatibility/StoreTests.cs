@@ -36,18 +36,18 @@ namespace FirmwareManager.Tests.SwCompatibility
             using var host = new TestHost();
             using (var context = host.Resolve<ISwCompatibilityDbContextFactory>().Create())
             {
-                var driveType = new DriveType { Name = "ACS880" };
-                var board = new Equipment { Name = "ZCON-12", Revision = "C", EquipmentType = context.EquipmentTypes.Single(x => x.Name == "ControlBoard") };
+                var driveType = new DriveType { Name = "DEMO" };
+                var board = new Equipment { Name = "ZCU-12", Revision = "C", EquipmentType = context.EquipmentTypes.Single(x => x.Name == "ControlBoard") };
                 foreach (var version in new[] { "2.50.0.0", "2.71.0.0", "3.1.0.0" })
                 {
-                    context.Compatibilities.Add(new Compatibility { DriveType = driveType, Equipment = board, Firmware = new Firmware { Type = "AINFX", Version = version, ReleaseDate = new DateTime(2020, 1, 1) } });
+                    context.Compatibilities.Add(new Compatibility { DriveType = driveType, Equipment = board, Firmware = new Firmware { Type = "FWA", Version = version, ReleaseDate = new DateTime(2020, 1, 1) } });
                 }
 
                 context.SaveChanges();
             }
 
-            host.Drive.DriveProperties = new DriveProperties { Kind = "ACS880", ControlBoardType = "ZCON-12", ControlBoardVersion = "C", SystemSoftwareVersion = "AINFX 2.71.0.0" };
-            LpPackageInfo Package(string version) => new LpPackageInfo { FirmwareName = "AINFX", FirmwareVersion = Version.Parse(version), SoftwareSets = { new SoftwareSetInfo { Number = 1, IsDefault = true } } };
+            host.Drive.DriveProperties = new DriveProperties { Kind = "DEMO", ControlBoardType = "ZCU-12", ControlBoardVersion = "C", SystemSoftwareVersion = "FWA 2.71.0.0" };
+            LpPackageInfo Package(string version) => new LpPackageInfo { FirmwareName = "FWA", FirmwareVersion = Version.Parse(version), SoftwareSets = { new SoftwareSetInfo { Number = 1, IsDefault = true } } };
             using var finder = host.Resolve<ICompatibilityFinder>();
 
             var compatible = finder.IsPackageCompatibleWithDrive(host.Drive, Package("3.1.0.0"));
@@ -64,18 +64,18 @@ namespace FirmwareManager.Tests.SwCompatibility
             using var host = new TestHost();
             using (var context = host.Resolve<ISwCompatibilityDbContextFactory>().Create())
             {
-                context.Firmwares.Add(new Firmware { Type = "AINFX", Version = "2.71.0.0", ReleaseDate = new DateTime(2017, 1, 1), IsFB14Fixed = true });
-                context.Firmwares.Add(new Firmware { Type = "AINFX", Version = "2.60.0.0", ReleaseDate = new DateTime(2016, 1, 1), IsFB14Fixed = false });
+                context.Firmwares.Add(new Firmware { Type = "FWA", Version = "2.71.0.0", ReleaseDate = new DateTime(2017, 1, 1), IsFB14Fixed = true });
+                context.Firmwares.Add(new Firmware { Type = "FWA", Version = "2.60.0.0", ReleaseDate = new DateTime(2016, 1, 1), IsFB14Fixed = false });
                 context.SaveChanges();
             }
 
-            host.Drive.DriveProperties = new DriveProperties { SystemSoftwareVersion = "AINFX 2.71.0.0", MemoryChipsetType = MemoryChipsetType.FEROX_2_REV_0 };
+            host.Drive.DriveProperties = new DriveProperties { SystemSoftwareVersion = "FWA 2.71.0.0", MemoryChipsetType = MemoryChipsetType.FEROX_2_REV_0 };
             using var checker = (IDisposable)host.Resolve<IFb14FaultChecker>();
             var fb14 = (IFb14FaultChecker)checker;
             Assert.Equal(ServicePackStatus.Installed, fb14.ReadStatus(host.Drive));
             Assert.False(fb14.IsFb14Active(host.Drive));
 
-            host.Drive.DriveProperties.SystemSoftwareVersion = "AINFX 2.60.0.0";
+            host.Drive.DriveProperties.SystemSoftwareVersion = "FWA 2.60.0.0";
             Assert.Equal(ServicePackStatus.NotInstalled, fb14.ReadStatus(host.Drive));
             Assert.True(fb14.IsFb14Active(host.Drive));
 
@@ -90,7 +90,7 @@ namespace FirmwareManager.Tests.SwCompatibility
             using (var context = host.Resolve<ISwCompatibilityDbContextFactory>().Create())
             {
                 Assert.Equal(9, context.EquipmentTypes.Count());
-                context.Firmwares.Add(new Firmware { Type = "AINFX", Version = "1.0.0.0" });
+                context.Firmwares.Add(new Firmware { Type = "FWA", Version = "1.0.0.0" });
                 context.SaveChanges();
             }
 
