@@ -1,12 +1,11 @@
-using System;
-using System.Windows.Controls;
 using Core.Lib.Interface;
 using Core.Lib.Localization;
+using Core.UserControls;
 using Microsoft.Practices.Prism.PubSubEvents;
 
 namespace FirmwareManager.FaultFixingUserInterface.Views
 {
-    public partial class FaultFixingView : UserControl, IViewWithClosing
+    public partial class FaultFixingView : ViewControl
     {
         public FaultFixingView(IEventAggregator eventAggregator)
         {
@@ -19,17 +18,5 @@ namespace FirmwareManager.FaultFixingUserInterface.Views
                 (this.FindName(controlName) as ILocalizationProviderContainer)?.InitializeLocalizationProvider(eventAggregator);
             }
         }
-
-        object IView.DataContext
-        {
-            get => this.DataContext;
-            set => this.DataContext = value;
-        }
-
-        public Func<bool> CanClose { get; set; }
-
-        public Func<object> Dispose { get; set; }
-
-        public bool IsActive { get; set; }
     }
 }
