@@ -120,10 +120,24 @@ namespace FirmwareManager.Tests
 
         public T Resolve<T>() => this.Container.Resolve<T>();
 
-        /// <summary>Starts the work and waits for the settled state.</summary>
+        /// <summary>
+        /// Starts the work and waits for the settled state. The worker's progress and completion are
+        /// delivered in the order they were raised, as the UI dispatcher delivers them; a pool thread
+        /// each could let a late progress report overwrite the final one.
+        /// </summary>
         public static ProgressState Run(IDeterminateProgressViewModel viewModel)
         {
-            viewModel.StartWork();
+            var previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new InOrderContext());
+            try
+            {
+                viewModel.StartWork();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previous);
+            }
+
             var watch = Stopwatch.StartNew();
             while (!(viewModel.ProgressState is ProgressState.Success or ProgressState.Failed or ProgressState.Canceled) && watch.Elapsed < TimeSpan.FromSeconds(30))
             {
@@ -137,6 +151,12 @@ namespace FirmwareManager.Tests
         {
             this.Container.Dispose();
             Directory.Delete(this.Folder, true);
+        }
+
+        /// <summary>Runs each posted callback at once, on the posting thread.</summary>
+        private sealed class InOrderContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state) => d(state);
         }
     }
 }
