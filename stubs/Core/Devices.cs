@@ -111,7 +111,7 @@ namespace Core.Modules.DriveNavigation
         public void RefreshConnectedDrives(bool updaterModeChoice, bool startDiscovery)
         {
             this.server.Drives.ForEach(x => x.IsConnected = true);
-            this.Drives = this.server.Drives.Where(x => x.IsConnected).Select(x => new DriveNavigationItem(x)).ToList();
+            this.Drives = this.server.Drives.Select(x => new DriveNavigationItem(x)).ToList();
             this.ConnectedDrivesRefreshed?.Invoke(this, new ConnectedDrivesRefreshedEventArgs(this.Drives.Count));
         }
     }
