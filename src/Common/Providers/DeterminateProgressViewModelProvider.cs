@@ -72,17 +72,7 @@ namespace FirmwareManager.Common.Providers
                 new ParameterOverride("drive", drive),
                 new ParameterOverride("backupParameterFileName", backupParameterFileNameProvider));
 
-      return new DeterminateProgressViewModel(
-        unityContainer.Resolve<ILocalizationProvider>(),
-        backupWorkHandler,
-        unityContainer.Resolve<ISystemStateManager>(),
-        unityContainer.Resolve<IDispatcherProxy>(),
-        backupGridHeader,
-        preventSystemSleep,
-        showCancelButton,
-        unityContainer.Resolve<IEventAggregator>(),
-        showProgressText,
-        estimatedTimeInMinutes);
+      return CreateProgressViewModel(backupWorkHandler, backupGridHeader, estimatedTimeInMinutes);
     }
 
     public IDeterminateProgressViewModel GetFirmwareUploadProgressViewModel(IUiDrive drive, Models.FirmwareUploadInput firmwareInfo, string progressNameXPath, string inProgressMessageXPath, uint estimatedTimeInMinutes)
@@ -107,17 +97,7 @@ namespace FirmwareManager.Common.Providers
                 new ParameterOverride("breakWhenUploadFailed", breakWhenFirmwareUploadFailed),
                 new ParameterOverride("inProgressMessageXPath", inProgressMessageXPath));
 
-      return new DeterminateProgressViewModel(
-        unityContainer.Resolve<ILocalizationProvider>(),
-        upload,
-        unityContainer.Resolve<ISystemStateManager>(),
-        unityContainer.Resolve<IDispatcherProxy>(),
-        progressNameXPath,
-        preventSystemSleep,
-        showCancelButton,
-        unityContainer.Resolve<IEventAggregator>(),
-        showProgressText,
-        estimatedTimeInMinutes);
+      return CreateProgressViewModel(upload, progressNameXPath, estimatedTimeInMinutes);
     }
 
     /// <summary>
@@ -142,17 +122,7 @@ namespace FirmwareManager.Common.Providers
                 new ParameterOverride("breakWhenUploadFailed", breakWhenFirmwareUploadFailed),
                 new ParameterOverride("inProgressMessageXPath", inProgressMessageXPath));
 
-      return new DeterminateProgressViewModel(
-        unityContainer.Resolve<ILocalizationProvider>(),
-        upload,
-        unityContainer.Resolve<ISystemStateManager>(),
-        unityContainer.Resolve<IDispatcherProxy>(),
-        progressNameXPath,
-        preventSystemSleep,
-        showCancelButton,
-        unityContainer.Resolve<IEventAggregator>(),
-        showProgressText,
-        estimatedTimeInMinutes);
+      return CreateProgressViewModel(upload, progressNameXPath, estimatedTimeInMinutes);
     }
 
     public IDeterminateProgressViewModel GetFsoFirmwareUploadProgressViewModel(IUiDrive drive, IFsoPackageReader fsoPackageReader, IFsoWorkHandlerContext fsoWorkHandlerContext, string progressNameXPath, uint estimatedTimeInMinutes)
@@ -183,12 +153,20 @@ namespace FirmwareManager.Common.Providers
                 new ParameterOverride("node", drive.DriveNode),
                 new ParameterOverride("restoreFileNamePath", pathToBackupFile));
 
+      return CreateProgressViewModel(restoreWorkHandler, restoreGridHeader, estimatedTimeInMinutes);
+    }
+
+    /// <summary>
+    /// Wraps a resolved work handler in a new view model with the provider's fixed settings.
+    /// </summary>
+    private IDeterminateProgressViewModel CreateProgressViewModel(IWorkHandler workHandler, string progressNameXPath, uint estimatedTimeInMinutes)
+    {
       return new DeterminateProgressViewModel(
         unityContainer.Resolve<ILocalizationProvider>(),
-        restoreWorkHandler,
+        workHandler,
         unityContainer.Resolve<ISystemStateManager>(),
         unityContainer.Resolve<IDispatcherProxy>(),
-       restoreGridHeader,
+        progressNameXPath,
         preventSystemSleep,
         showCancelButton,
         unityContainer.Resolve<IEventAggregator>(),
@@ -212,17 +190,7 @@ namespace FirmwareManager.Common.Providers
                 new ParameterOverride("fsoPackageReader", fsoPackageReader),
                 new ParameterOverride("fsoWorkHandlerContext", fsoWorkHandlerContext));
 
-      return new DeterminateProgressViewModel(
-        unityContainer.Resolve<ILocalizationProvider>(),
-        fsoWorkHandler,
-        unityContainer.Resolve<ISystemStateManager>(),
-        unityContainer.Resolve<IDispatcherProxy>(),
-        progressNameXPath,
-        preventSystemSleep,
-        showCancelButton,
-        unityContainer.Resolve<IEventAggregator>(),
-        showProgressText,
-        estimatedTimeInMinutes);
+      return CreateProgressViewModel(fsoWorkHandler, progressNameXPath, estimatedTimeInMinutes);
     }
   }
 }
