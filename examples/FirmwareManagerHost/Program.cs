@@ -80,6 +80,7 @@ namespace FirmwareManagerHost
                 Components = { new WizardComponentConfiguration { ControlType = WizardControlTypes.ComboBox, Caption = "Service event" } }
             });
             c.RegisterInstance<IWizardConfigurationReader>(templates);
+            c.RegisterInstance<IFirmwareUpdateWizardConfigurationProvider>(new FirmwareUpdateWizardConfigurationProvider { Template = templates.Configurations[0] });
             c.RegisterInstance<IInternetConnectionValidator>(new InternetConnectionValidator { Connected = true });
             c.RegisterInstance<IDibDriveStructureProvider>(new DibDriveStructureProvider());
             c.RegisterInstance<IServiceEventDibSender>(new ServiceEventDibSender());

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
@@ -101,23 +102,37 @@ namespace Core.Lib.Interface
             this.Entries.Add((headerKey, command, commandParameter, category));
     }
 
-    /// <summary>The mail service is remote: the mail the module writes is taken and nothing is sent.</summary>
+    /// <summary>
+    /// The mail service is remote: a mail is written as one plain-text file into the Outbox folder
+    /// under the host's documents folder, and the next mail starts empty.
+    /// </summary>
     public class EmailService : IEmailService
     {
-        public void AttachCustomFile(string path)
+        private readonly IApplicationFoldersProvider applicationFoldersProvider;
+        private readonly List<string> attachments = new List<string>();
+        private readonly List<string> infoLines = new List<string>();
+        private string subject;
+
+        public EmailService(IApplicationFoldersProvider applicationFoldersProvider)
         {
+            this.applicationFoldersProvider = applicationFoldersProvider;
         }
 
-        public void LogCustomInfo(string key, string value)
-        {
-        }
+        public void AttachCustomFile(string path) => this.attachments.Add(path);
 
-        public void SetSubject(string subject)
-        {
-        }
+        public void LogCustomInfo(string key, string value) => this.infoLines.Add($"{key}: {value}");
+
+        public void SetSubject(string subject) => this.subject = subject;
 
         public void SendEmail()
         {
+            var outbox = Directory.CreateDirectory(Path.Combine(this.applicationFoldersProvider.ComposerDocuments, "Outbox"));
+            var lines = new[] { $"Subject: {this.subject}", string.Empty }.Concat(this.infoLines).Concat(new[] { string.Empty })
+                .Concat(this.attachments.Select(x => $"Attachment: {x}"));
+            File.WriteAllLines(Path.Combine(outbox.FullName, $"{DateTime.Now:yyyyMMdd-HHmmss-fff}.txt"), lines);
+            this.subject = null;
+            this.infoLines.Clear();
+            this.attachments.Clear();
         }
     }
 

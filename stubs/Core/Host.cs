@@ -223,11 +223,21 @@ namespace Core.Modules.DrivesInstalledBase.Interfaces
 
 namespace Core.Fb14Reporting.Interfaces
 {
-    /// <summary>The report's content is the remote service's form: the stand-in report carries none of it.</summary>
+    /// <summary>Builds the firmware-update report from what the module gives it.</summary>
     public class FirmwareUpdateReportFactory : IFirmwareUpdateReportFactory
     {
         public FirmwareUpdateReport Create(bool succeeded, string softwareBefore, string softwareAfter, string package, bool isSubscribed, Reason reason, string resultMessage, string serialNumber) =>
-            new FirmwareUpdateReport();
+            new FirmwareUpdateReport
+            {
+                Succeeded = succeeded,
+                SoftwareBefore = softwareBefore,
+                SoftwareAfter = softwareAfter,
+                Package = package,
+                IsSubscribed = isSubscribed,
+                Reason = reason,
+                ResultMessage = resultMessage,
+                SerialNumber = serialNumber
+            };
     }
 
     /// <summary>The remote service's firmware-update report receiver: keeps what it is sent, and takes it while Reachable.</summary>
@@ -244,9 +254,11 @@ namespace Core.Fb14Reporting.Interfaces
         }
     }
 
-    /// <summary>The firmware-update report template of the remote service: an empty one here.</summary>
+    /// <summary>The firmware-update report template its user gives it, an empty one while none is given.</summary>
     public class FirmwareUpdateWizardConfigurationProvider : IFirmwareUpdateWizardConfigurationProvider
     {
-        public WizardConfiguration LoadTemplate() => new WizardConfiguration();
+        public WizardConfiguration Template { get; set; }
+
+        public WizardConfiguration LoadTemplate() => this.Template ?? new WizardConfiguration();
     }
 }

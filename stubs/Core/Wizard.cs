@@ -104,12 +104,14 @@ namespace Core.Modules.DrivesInstalledBase.Models
     {
         public string SerialNumber { get; set; }
 
+        public FirmwareUpdateReport Report { get; set; }
+
         public static bool IsNullOrEmpty(DIBDriveStructure structure) => string.IsNullOrEmpty(structure?.SerialNumber);
 
         public static class Factory
         {
             public static DIBDriveStructure Create(string serialNumber, FirmwareUpdateReport report = null) =>
-                new DIBDriveStructure { SerialNumber = serialNumber };
+                new DIBDriveStructure { SerialNumber = serialNumber, Report = report };
         }
     }
 
@@ -211,6 +213,21 @@ namespace Core.Fb14Reporting.Model
 
     public class FirmwareUpdateReport
     {
+        public bool Succeeded { get; set; }
+
+        public string SoftwareBefore { get; set; }
+
+        public string SoftwareAfter { get; set; }
+
+        public string Package { get; set; }
+
+        public bool IsSubscribed { get; set; }
+
+        public Reason Reason { get; set; }
+
+        public string ResultMessage { get; set; }
+
+        public string SerialNumber { get; set; }
     }
 }
 
