@@ -441,6 +441,7 @@ namespace FirmwareManager.FSO
 
             ParametersBackupViewModel?.Dispose();
             FirmwareUploadViewModel?.Dispose();
+            FirmwareVerificationViewModel?.Dispose();
         }
 
         private void ConfigureCreatingBackupState()

@@ -63,14 +63,14 @@ namespace FirmwareManager.FSO
 
             if (!this.fileSystem.File.Exists(filePath))
             {
-                // Only logs a warning; the FileStream below then throws, and the catch turns that
+                // Only logs a warning; opening the file below then throws, and the catch turns that
                 // into a null result.
                 this.logger.Warn($"Unable to parse FSO VersInfoData - file '{filePath}' does not exist");
             }
 
             try
             {
-                var file = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read);
+                var file = this.fileSystem.FileStream.New(filePath, FileMode.Open, FileAccess.Read, FileShare.Read);
                 // The stream is closed by the BinaryReader in the stream overload, so it is not
                 // closed here.
                 return this.ParseFile(file);

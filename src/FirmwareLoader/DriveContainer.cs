@@ -106,10 +106,11 @@ namespace FirmwareManager.FirmwareLoader
                 {
                     if (driveContainer != null)
                     {
-                        // Detach runs before the handler is removed and the container is disposed,
-                        // so the drive is released while the container is still usable.
-                        Detach();
+                        // The handler is removed before Detach, so detaching does not notify
+                        // subscribers of a device being disposed; Detach runs before the container
+                        // is disposed, so the drive is released while the container is still usable.
                         driveContainer.PropertyChanged -= OnDriveContainer_PropertyChanged;
+                        Detach();
                         driveContainer.Dispose();
                         driveContainer = null;
                     }

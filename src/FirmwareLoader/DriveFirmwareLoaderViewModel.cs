@@ -83,6 +83,8 @@ namespace FirmwareManager.FirmwareLoader
     protected override void OnLoadingPackageAccepted(IdentifiableEventArgs<FirmwareUploadInput> args)
     {
       base.OnLoadingPackageAccepted(args);
+      if (args?.Identifier != this.SharedViewModelIdentifer)
+        return;
       this.UploadingProcessViewModel.InitializeProcess(this.driveContainer, args.Payload);
     }
 

@@ -102,8 +102,8 @@ namespace FirmwareManager.FirmwareLoader
             }
 
             launchFwUploadLoader = new DelegateCommand<object>(LaunchFirmwareLoader) { IsActive = true };
-            // Calls to OnFirmwareViewLoaded before this point would find launchFwUploadLoader
-            // null.
+            // Calls to OnFirmwareViewLoaded before this point find launchFwUploadLoader null and
+            // change nothing.
             menuBar.Add(moduleName, FirmwareLoaderDriveMenuEntry, launchFwUploadLoader, null, MenubarCategory.Tools, Helpers.MainWindow, "2626A63E-46C9-4278-9F79-06DF6B3DEB2A");
         }
 
@@ -206,7 +206,7 @@ namespace FirmwareManager.FirmwareLoader
             {
                 ComPort driveComPort = driveFirmwareLoader.GetComPort();
                 FirmwareLoaderState state = driveFirmwareLoader.State;
-                logger.Debug($"Closing offline drive firmware loader window for COM port: '{driveComPort.Name}'.");
+                logger.Debug($"Closing offline drive firmware loader window for COM port: '{driveComPort?.Name}'.");
                 // Each offline window is closed before the checks below, so skipped ones stay
                 // closed and are not reopened.
                 windowActivator.CloseWindow(driveFirmwareLoader);
@@ -382,7 +382,7 @@ namespace FirmwareManager.FirmwareLoader
 
         private void OnFirmwareViewLoaded(ContentActiveEventArgs args)
         {
-            if (args == null)
+            if (args == null || launchFwUploadLoader == null)
             {
                 return;
             }

@@ -215,6 +215,11 @@ namespace FirmwareManager.FirmwareLoader
 
         private void OnFirmwareUploadFinished(IdentifiableEventArgs<UploadingProcessResultDTO> args)
         {
+            if (args == null || args.Identifier != SharedViewModelIdentifer)
+            {
+                return;
+            }
+
             HandleInnerEventWithFiringTheTrigger(args, FirmwareLoaderTrigger.FirmwareUploadFinished);
 
             SummaryViewModel.Configure(args.Payload);

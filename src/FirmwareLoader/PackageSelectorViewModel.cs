@@ -204,8 +204,11 @@ namespace FirmwareManager.FirmwareLoader
                 packageSelectorModel = null;
             }
 
-            eventAggregator.GetEvent<PackageSelectorStateChangedEvent>().Unsubscribe(OnPackageSelectorStateChangedEvent);
-            eventAggregator.GetEvent<EnableViewRequestEvent>().Unsubscribe(OnEnableViewRequestEvent);
+            if (eventAggregator != null)
+            {
+                eventAggregator.GetEvent<PackageSelectorStateChangedEvent>().Unsubscribe(OnPackageSelectorStateChangedEvent);
+                eventAggregator.GetEvent<EnableViewRequestEvent>().Unsubscribe(OnEnableViewRequestEvent);
+            }
 
             if (localizationProvider != null)
             {

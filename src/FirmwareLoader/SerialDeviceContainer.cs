@@ -59,9 +59,9 @@ namespace FirmwareManager.FirmwareLoader
             finally
             {
                 // Listeners are notified even if resetting fields throws; IsConnected is cleared
-                // only after that notification.
-                OnDeviceChanged();
+                // before that notification.
                 IsConnected = false;
+                OnDeviceChanged();
             }
         }
     }

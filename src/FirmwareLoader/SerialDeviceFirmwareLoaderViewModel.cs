@@ -163,6 +163,10 @@ namespace FirmwareManager.FirmwareLoader
 		protected override void OnLoadingPackageAccepted(IdentifiableEventArgs<FirmwareUploadInput> args)
 		{
 			base.OnLoadingPackageAccepted(args);
+			if (args?.Identifier != this.SharedViewModelIdentifer)
+			{
+				return;
+			}
 
 			// The accepted package and this container supply the drive details and the time
 			// estimate. If the drive is disconnected or the payload is empty, the upload view

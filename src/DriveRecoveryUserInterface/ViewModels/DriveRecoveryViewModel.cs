@@ -323,10 +323,12 @@ namespace FirmwareManager.DriveRecoveryUserInterface.ViewModels
 
         private void CreateDriveRecoveryProgress(SerialPortDevice portAndDevice)
         {
-            // It is neccessary to unregister it in order to avoid duplicate events.
+            // It is neccessary to unregister it in order to avoid duplicate events; the replaced
+            // model is disposed.
             if (DriveRecoveryProgress != null)
             {
                 DriveRecoveryProgress.PropertyChanged -= OnDriveRecoveryProgressNotifyPropertyChanged;
+                DriveRecoveryProgress.Dispose();
             }
 
             // The provider builds a new progress model on each call. A second discovery replaces

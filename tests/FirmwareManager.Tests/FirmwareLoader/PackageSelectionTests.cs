@@ -1,12 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Abstractions;
 using System.Linq;
 using Core.Lib.BaseClass;
 using Core.Lib.Events;
 using Core.Lib.Interface;
 using Core.Lib.SerialPorts;
 using Core.Lib.UnicosLoader.Models;
+using FirmwareManager.Common.Events;
 using FirmwareManager.Common.Models;
 using FirmwareManager.FirmwareLoader;
 using FirmwareManager.SwCompatibility.DbModels;
@@ -87,11 +89,68 @@ namespace FirmwareManager.Tests.FirmwareLoader
             Assert.Equal(Checked + "CompatibilityAcknowledgementNeeded/CustomizedDevice", selection.TakeChanges());
         }
 
+        [Fact]
+        public void ALoaderTakesOnlyItsOwnEventsAndItsPagesReleaseWithoutAnAggregator()
+        {
+            using var host = new TestHost();
+            var events = host.Resolve<IEventAggregator>();
+            var summary = new SummaryViewModel(null, host.Resolve<IFileSystem>(), host.Resolve<ILocalizationProvider>(), null, host.Resolve<ISummaryTextsProvider>());
+            var pages = new Pages();
+            var loader = new SerialDeviceFirmwareLoaderViewModel(host.Logger, events, host.Resolve<ISerialDeviceContainer>(), pages, pages, summary);
+            loader.Initialize();
+            var input = new FirmwareUploadInput(null, "FWA.lp");
+            var result = new UploadingProcessResultDTO(UploadingProcessResult.UploadingSucceeded, "3.1.0.0", string.Empty);
+
+            foreach (var id in new[] { Guid.NewGuid(), pages.Id })
+            {
+                events.GetEvent<LoadingPackageAcceptedEvent>().Publish(null);
+                events.GetEvent<FirmwareUploadFinishedEvent>().Publish(null);
+                events.GetEvent<LoadingPackageAcceptedEvent>().Publish(new IdentifiableEventArgs<FirmwareUploadInput>(id, input));
+                events.GetEvent<FirmwareUploadFinishedEvent>().Publish(new IdentifiableEventArgs<UploadingProcessResultDTO>(id, result));
+                Assert.Equal(id == pages.Id, summary.Title != null);
+            }
+
+            Assert.Equal((FirmwareLoaderState.Summary, input), (loader.State, Assert.Single(pages.Processes)));
+            new PackageSelectorViewModel(null, host.Resolve<ILocalizationProvider>(), null, null, null, null, null, null, null).Dispose();
+        }
+
+        [Fact]
+        public void TheLauncherIgnoresALoaderViewThatReportsBeforeTheMenuExists()
+        {
+            using var host = new TestHost();
+            var events = host.Resolve<IEventAggregator>();
+            using var launcher = new FirmwareLoaderLauncher(host.GlobalInfo, host.Logger, null, host.DriveService, events, null, null, null, host.Ports, null);
+
+            events.GetEvent<FirmwareViewLoadedEvent>().Publish(new ContentActiveEventArgs { IsActive = true });
+        }
+
         private static ISerialDeviceContainer Attach(TestHost host, string systemSoftware)
         {
             var container = host.Resolve<ISerialDeviceContainer>();
             container.AttachToDevice(new SerialPortDevice { Port = new ComPort("COM3"), DeviceType = "DEMO", ControlBoardType = "ZCU-12", SystemSoftware = systemSoftware });
             return container;
+        }
+
+        /// <summary>The selection and uploading pages of one loader: they keep its identifier and the packages handed to the upload.</summary>
+        private sealed class Pages : IPackageSelectorViewModel, ISerialDeviceUploadingProcessViewModel
+        {
+            public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged { add { } remove { } }
+
+            public Guid Id { get; private set; }
+
+            public List<FirmwareUploadInput> Processes { get; } = new List<FirmwareUploadInput>();
+
+            public bool IsProcessRunning => false;
+
+            public void Initialize(Guid sharedViewModelIdentifer, IDeviceContainer deviceContainer, bool showNotes) => Id = sharedViewModelIdentifer;
+
+            public void Initialize(Guid sharedViewModelIdentifer) => Id = sharedViewModelIdentifer;
+
+            public void InitializeProcess(ISerialDeviceContainer deviceContainer, FirmwareUploadInput firmware) => Processes.Add(firmware);
+
+            public void Dispose()
+            {
+            }
         }
 
         /// <summary>A package selector model of one loader, with the events it publishes for that loader.</summary>
