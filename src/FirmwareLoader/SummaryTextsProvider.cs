@@ -65,9 +65,10 @@ namespace FirmwareManager.FirmwareLoader
         }
 
         /// <summary>
-        /// Sentences come back in display order. Only the steps that mention the backup carry
-        /// filePath, so the view can offer to open that file; filePath may be null or empty and is
-        /// passed on unchecked.
+        /// Sentences come back in display order. Only the steps that mention the backup this run
+        /// created carry filePath, so the view can offer to open that file; the user's own local
+        /// backup after an upload without one, and the manual backup after a failed one, have no
+        /// such file. filePath may be null or empty and is passed on unchecked.
         /// </summary>
         public List<Sentence> GenerateSentences(UploadingProcessResult result, string filePath)
         {
