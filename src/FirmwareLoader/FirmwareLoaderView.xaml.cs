@@ -14,10 +14,10 @@ namespace FirmwareManager.FirmwareLoader
     {
       this.InitializeComponent();
       this.eventAggregator = eventAggregator;
-      this.localizationProvider = (LocalizationProvider) this.TryFindResource((object) "loc");
+      this.localizationProvider = (LocalizationProvider) this.TryFindResource("loc");
       if (this.localizationProvider == null)
         return;
-      this.localizationProvider.Initialize(eventAggregator, (object) this);
+      this.localizationProvider.Initialize(eventAggregator, this);
     }
 
     object IView.DataContext

@@ -15,10 +15,10 @@ namespace FirmwareManager.FirmwareLoader
       this.InitializeComponent();
       this.eventAggregator = eventAggregator;
       // When no "loc" resource is found, localization setup is skipped.
-      this.localizationProvider = (LocalizationProvider) this.TryFindResource((object) "loc");
+      this.localizationProvider = (LocalizationProvider) this.TryFindResource("loc");
       if (this.localizationProvider == null)
         return;
-      this.localizationProvider.Initialize(eventAggregator, (object) this);
+      this.localizationProvider.Initialize(eventAggregator, this);
     }
 
     /// <summary>
