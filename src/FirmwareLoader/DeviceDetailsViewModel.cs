@@ -40,7 +40,7 @@ namespace FirmwareManager.FirmwareLoader
         if (!this.IsDeviceCustomized())
           return string.Empty;
         // Serial devices get the offline wording and all other devices get the online wording.
-        return this.localizationProvider.GetTranslation(this.deviceContainer is ISerialDeviceContainer ? "FirmwareManager/FirmwareLoader/DeviceCustomizationDetectedOffline" : "FirmwareManager/FirmwareLoader/DeviceCustomizationDetectedOnline");
+        return this.localizationProvider.GetTranslation(this.deviceContainer is ISerialDeviceContainer ? deviceCustomizationDetectedOfflineXPath : deviceCustomizationDetectedOnlineXPath);
       }
       private set
       {
@@ -62,9 +62,9 @@ namespace FirmwareManager.FirmwareLoader
       this.NotifyPropertyChanged(nameof (DeviceCustomizationDetected));
       this.NotifyPropertyChanged(nameof (IsViewActive));
       if (this.IsDeviceConnected())
-        this.DeviceMetadataViewModel.Configure(FirmwareMetadataSource.OnlineDrive, new MetadataConfiguration(string.Empty, this.deviceContainer.Kind, this.deviceContainer.SystemSoftwareVersion, true, "FirmwareManager/FirmwareLoader/DriveMetadataTitle"));
+        this.DeviceMetadataViewModel.Configure(FirmwareMetadataSource.OnlineDrive, new MetadataConfiguration(string.Empty, this.deviceContainer.Kind, this.deviceContainer.SystemSoftwareVersion, true, driveMetadataTitleXPath));
       else
-        this.DeviceMetadataViewModel.Configure(FirmwareMetadataSource.OnlineDrive, new MetadataConfiguration("FirmwareManager/FirmwareLoader/DriveMetadataAdditionalInfo", "FirmwareManager/FirmwareLoader/DriveMetadataTitle"));
+        this.DeviceMetadataViewModel.Configure(FirmwareMetadataSource.OnlineDrive, new MetadataConfiguration(driveMetadataAdditionalInfoXPath, driveMetadataTitleXPath));
     }
 
     public void Initialize(IDeviceContainer deviceContainer)
