@@ -191,13 +191,13 @@ namespace FirmwareManager.FirmwareLoader
 					return defaultUploadEstimatedTimeInMinutes;
 				}
 
-				double estimatedTimeInSeconds = bytes / downloadingSpeed;
-				if (estimatedTimeInSeconds < 1)
+				double estimatedTimeInMinutes = bytes / downloadingSpeed;
+				if (estimatedTimeInMinutes < 1)
 				{
 					return smallestEstimatedTime;
 				}
 
-				return (uint)estimatedTimeInSeconds;
+				return (uint)estimatedTimeInMinutes;
 			}
 		}
 
