@@ -63,7 +63,7 @@ namespace FirmwareManager.FSO
             // AuxCode is parsed as hexadecimal; e.g. "4000" is 0x4000, which has bit 14 (FPGA)
             // set, and "8000" sets bit 15 (SW). Text that is not hex or is over 32 bits throws.
             auxCode = Convert.ToUInt32(message.AuxCode, 16);
-            return ((long)(ulong)auxCode & (1u << bit)) != 0;
+            return (auxCode & (1u << bit)) != 0;
         }
 
         /// <summary>

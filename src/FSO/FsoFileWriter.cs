@@ -100,7 +100,7 @@ namespace FirmwareManager.FSO
         /// </summary>
         private static int EstimateFileWritingStepTime(long fileSize, int totalProgress)
         {
-            return (int)((long)writeOneChunkTimeInMs * (fileSize / writeFileChunkSize) / totalProgress);
+            return (int)(writeOneChunkTimeInMs * (fileSize / writeFileChunkSize) / totalProgress);
         }
 
         private void UpdateWriteFileProgress(string destinationFileName, int totalProgress, long fileLength, CancellationToken token)
