@@ -14,11 +14,11 @@ namespace FirmwareManager.FSO
         /// </summary>
         private readonly Dictionary<string, string> fsoFilesToFlashVariablesMap = new Dictionary<string, string>
         {
-            { "CPU1.data=", "CPU1FIRM.bin" },
-            { "CPU2.data=", "CPU2FIRM.bin" },
-            { "FPGA.data=", "FPGAFIRM.bin" },
-            { "DYN.data=", "FSO_DYN.dat" },
-            { "VERS.data=", "FSO_VERS.dat" }
+            { "CPU1.data=", FsoFileNames.CPU1FIRM },
+            { "CPU2.data=", FsoFileNames.CPU2FIRM },
+            { "FPGA.data=", FsoFileNames.FPGAFIRM },
+            { "DYN.data=", FsoFileNames.FSODYN },
+            { "VERS.data=", FsoFileNames.FSOVERS }
         };
 
         /// <summary>

@@ -84,7 +84,7 @@ namespace FirmwareManager.FSO
                     drive.DriveNode,
                     this.fsoConstraints.DriveName,
                     this.fsoConstraints.FileType,
-                    "FSO_VERS.dat",
+                    FsoFileNames.FSOVERS,
                     out byte[] fileContent);
 
                 if (result != 0)
@@ -139,7 +139,7 @@ namespace FirmwareManager.FSO
                            this.localizationProvider.GetTranslation(FsoFirmwareVersionProvider.FailedTranslationXpath));
             }
 
-            var stream = this.fsoPackageReader.GetContent("FSO_VERS.dat");
+            var stream = this.fsoPackageReader.GetContent(FsoFileNames.FSOVERS);
             // The reader's "not found" case is checked by reference against Stream.Null, not by
             // length.
             if (stream == Stream.Null)

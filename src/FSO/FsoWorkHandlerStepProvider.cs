@@ -251,10 +251,10 @@ namespace FirmwareManager.FSO
 
             // Reader takes the estimated read time to pace its own progress over operationProgress
             // units.
-            fsoWorkHandlerContext.ModuleFsoDynDatContent = fsoFileReader.Read(Channel, Node, "FSO_DYN.dat", operationProgress, constraints.ReadingDynDatEstimatedTimeInMs);
+            fsoWorkHandlerContext.ModuleFsoDynDatContent = fsoFileReader.Read(Channel, Node, FsoFileNames.FSODYN, operationProgress, constraints.ReadingDynDatEstimatedTimeInMs);
 
             stopwatch.Stop();
-            logger.Debug($"Reading of {"FSO_DYN.dat"} took {stopwatch.ElapsedMilliseconds} ms. Read {fsoWorkHandlerContext.ModuleFsoDynDatContent?.Length} bytes.");
+            logger.Debug($"Reading of {FsoFileNames.FSODYN} took {stopwatch.ElapsedMilliseconds} ms. Read {fsoWorkHandlerContext.ModuleFsoDynDatContent?.Length} bytes.");
             return new WorkHandlerResult(ProgressState.Succeeded);
         }
 
@@ -270,19 +270,19 @@ namespace FirmwareManager.FSO
             // content from an earlier run.
             fsoWorkHandlerContext.PackageFsoDynContent = Array.Empty<byte>();
 
-            file = fsoFirmwareReader.GetContent("FSO_DYN.dat");
+            file = fsoFirmwareReader.GetContent(FsoFileNames.FSODYN);
 
             // A null, Stream.Null or zero-length stream all count as the file being absent from
             // the package.
             if (file == null || file == System.IO.Stream.Null || file.Length == 0)
             {
-                logger.Error($"Cannot read 'FSO_DYN.dat' from package.");
-                message = string.Format(localizationProvider.GetTranslation("/FirmwareManager/FSO/Uploading/ReadingFileFailed"), "FSO_DYN.dat");
+                logger.Error($"Cannot read '{FsoFileNames.FSODYN}' from package.");
+                message = string.Format(localizationProvider.GetTranslation("/FirmwareManager/FSO/Uploading/ReadingFileFailed"), FsoFileNames.FSODYN);
                 return new WorkHandlerResult(ProgressState.Failed, message);
             }
 
             fsoWorkHandlerContext.PackageFsoDynContent = streamConverter.ToArray(file);
-            logger.Debug($"Reading of {"FSO_DYN.dat"} from package finished. Read {fsoWorkHandlerContext.PackageFsoDynContent?.Length} bytes.");
+            logger.Debug($"Reading of {FsoFileNames.FSODYN} from package finished. Read {fsoWorkHandlerContext.PackageFsoDynContent?.Length} bytes.");
             fsoProgressUpdater.CurrentProgress += operationProgress;
 
             return new WorkHandlerResult(ProgressState.Succeeded);
