@@ -242,13 +242,13 @@ namespace FirmwareManager.DriveRecoveryUserInterface.ViewModels
                 return string.Empty;
             }
 
-            FirmwareUploadResult temp = model.HandlerResultValue as FirmwareUploadResult;
-            if (temp == null)
+            FirmwareUploadResult uploadResult = model.HandlerResultValue as FirmwareUploadResult;
+            if (uploadResult == null)
             {
                 return string.Empty;
             }
 
-            return temp.LogFilePath;
+            return uploadResult.LogFilePath;
         }
 
         protected override void Dispose(bool disposing)
@@ -357,16 +357,16 @@ namespace FirmwareManager.DriveRecoveryUserInterface.ViewModels
                 string firmwareVersion = unknownString;
                 if (activeDriveService?.ActiveDrive != null)
                 {
-                    string tmpString = activeDriveService.ActiveDrive.GetDeviceInfo(DevInfoCode.SerialNumber)?.ValueString;
-                    string tmpString2 = activeDriveService.ActiveDrive.GetDeviceInfo(DevInfoCode.DCU_SW_VER)?.ValueString;
-                    if (!string.IsNullOrEmpty(tmpString))
+                    string reportedSerialNumber = activeDriveService.ActiveDrive.GetDeviceInfo(DevInfoCode.SerialNumber)?.ValueString;
+                    string reportedFirmwareVersion = activeDriveService.ActiveDrive.GetDeviceInfo(DevInfoCode.DCU_SW_VER)?.ValueString;
+                    if (!string.IsNullOrEmpty(reportedSerialNumber))
                     {
-                        serialNumber = tmpString;
+                        serialNumber = reportedSerialNumber;
                     }
 
-                    if (!string.IsNullOrEmpty(tmpString2))
+                    if (!string.IsNullOrEmpty(reportedFirmwareVersion))
                     {
-                        firmwareVersion = tmpString2;
+                        firmwareVersion = reportedFirmwareVersion;
                     }
                 }
 
@@ -374,11 +374,11 @@ namespace FirmwareManager.DriveRecoveryUserInterface.ViewModels
             }
             else if (DriveRecoveryProgress.ProgressState == ProgressState.Fail)
             {
-                FirmwareUploadResult temp = DriveRecoveryProgress.HandlerResultValue as FirmwareUploadResult;
+                FirmwareUploadResult uploadResult = DriveRecoveryProgress.HandlerResultValue as FirmwareUploadResult;
                 string resultMessage;
-                if (!string.IsNullOrEmpty(temp?.Message))
+                if (!string.IsNullOrEmpty(uploadResult?.Message))
                 {
-                    resultMessage = temp.Message.Replace(logLineBreak, " ");
+                    resultMessage = uploadResult.Message.Replace(logLineBreak, " ");
                 }
                 else
                 {
