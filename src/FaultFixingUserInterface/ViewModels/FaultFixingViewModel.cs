@@ -626,12 +626,12 @@ namespace FirmwareManager.FaultFixingUserInterface.ViewModels
 
             // HandlerResultValue is only trusted when it is a FirmwareUploadResult; any other type
             // yields no log path.
-            if (!(model.HandlerResultValue is FirmwareUploadResult tmp))
+            if (!(model.HandlerResultValue is FirmwareUploadResult uploadResult))
             {
                 return string.Empty;
             }
 
-            return tmp.LogFilePath;
+            return uploadResult.LogFilePath;
         }
 
         private static string GetResultMessage(IDeterminateProgressViewModel model)
@@ -648,17 +648,17 @@ namespace FirmwareManager.FaultFixingUserInterface.ViewModels
                 return string.Empty;
             }
 
-            if (!(model.HandlerResultValue is FirmwareUploadResult tmp))
+            if (!(model.HandlerResultValue is FirmwareUploadResult uploadResult))
             {
                 return string.Empty;
             }
 
-            if (tmp.Success)
+            if (uploadResult.Success)
             {
                 return string.Empty;
             }
 
-            return tmp.Message;
+            return uploadResult.Message;
         }
 
         private static bool IsProgressFailedOrCanceled(IDeterminateProgressViewModel viewModel)
