@@ -778,12 +778,12 @@ namespace FirmwareManager.FaultFixingUserInterface.ViewModels
             if (BackupProgress.ProgressState == ProgressState.Completed)
             {
                 string backupPath = "Backup path: " + backupParameterFileNameProvider.Path;
-                string infoMessage = "Parameters backup " + logSucceeded + " " + driveInfoForLog + " " + backupPath;
+                string infoMessage = backupString + " " + logSucceeded + " " + driveInfoForLog + " " + backupPath;
                 logger.Info(infoMessage);
             }
             else
             {
-                string errorMessage = "Parameters backup " + logFailed + " " + driveInfoForLog;
+                string errorMessage = backupString + " " + logFailed + " " + driveInfoForLog;
                 logger.Error(errorMessage);
             }
         }
