@@ -795,11 +795,11 @@ namespace FirmwareManager.FaultFixingUserInterface.ViewModels
             FirmwareUploadResult firmwareResult = FaultFixingProgress.HandlerResultValue as FirmwareUploadResult;
 
             string packageName = GetLoadingPackageName();
-            string logPath = "Package: " + (string.IsNullOrEmpty(packageName) ? unknownString : packageName);
+            string packageForLog = "Package: " + (string.IsNullOrEmpty(packageName) ? unknownString : packageName);
 
             if (FaultFixingProgress.ProgressState == ProgressState.Completed)
             {
-                string infoMessage = servicePackString + " " + logSucceeded + " " + driveInfoForLog + " " + logPath;
+                string infoMessage = servicePackString + " " + logSucceeded + " " + driveInfoForLog + " " + packageForLog;
                 logger.Info(infoMessage);
             }
             else
@@ -816,7 +816,7 @@ namespace FirmwareManager.FaultFixingUserInterface.ViewModels
                     error += unknownString;
                 }
 
-                string errorMessage = servicePackString + " " + logFailed + " " + driveInfoForLog + " " + logPath + " " + error;
+                string errorMessage = servicePackString + " " + logFailed + " " + driveInfoForLog + " " + packageForLog + " " + error;
                 logger.Error(errorMessage);
             }
         }
