@@ -70,8 +70,7 @@ namespace FirmwareManager.Tests.SwCompatibility
             }
 
             host.Drive.DriveProperties = new DriveProperties { SystemSoftwareVersion = "FWA 2.71.0.0", MemoryChipsetType = MemoryChipsetType.FEROX_2_REV_0 };
-            using var checker = (IDisposable)host.Resolve<IFb14FaultChecker>();
-            var fb14 = (IFb14FaultChecker)checker;
+            using var fb14 = host.Resolve<IFb14FaultChecker>();
             Assert.Equal(ServicePackStatus.Installed, fb14.ReadStatus(host.Drive));
             Assert.False(fb14.IsFb14Active(host.Drive));
 
