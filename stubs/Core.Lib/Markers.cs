@@ -5,4 +5,3 @@ namespace Core.Lib.Drives { internal static class NamespaceMarker { } }
 namespace Core.Lib.Injection { internal static class NamespaceMarker { } }
 namespace Core.Lib.Provider { internal static class NamespaceMarker { } }
 namespace Core.Lib.Constraints.Services { internal static class NamespaceMarker { } }
-namespace Core.Lib.Converters { internal static class NamespaceMarker { } }
